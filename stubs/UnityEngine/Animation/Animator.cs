@@ -1,0 +1,188 @@
+// Stand-in for Unity's Animator and its companions (AnimatorStateInfo, controllers,
+// StateMachineBehaviour, AvatarIKGoal): parameters, per-layer current state set by Play/CrossFade
+// with a notional 1 s length, layer weights, IK targets, state behaviours and OnAnimatorIK.
+// The host names layers through layerNames and attaches behaviours with AddStateBehaviour.
+using System;
+using System.Collections.Generic;
+using System.Text;
+
+namespace UnityEngine
+{
+    public enum AvatarIKGoal { LeftFoot, RightFoot, LeftHand, RightHand }
+
+    public class RuntimeAnimatorController : Object { }
+    public class AnimatorOverrideController : RuntimeAnimatorController { }
+
+    public class StateMachineBehaviour : Object
+    {
+        public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+        public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+        public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+    }
+
+    public struct AnimatorStateInfo
+    {
+        int fullPath, shortName;
+        float time;
+
+        internal AnimatorStateInfo(string layerName, string stateName, float time)
+        {
+            fullPath = Animator.StringToHash(layerName + "." + stateName);
+            shortName = Animator.StringToHash(stateName);
+            this.time = time;
+        }
+
+        public int fullPathHash { get { return fullPath; } }
+        public int shortNameHash { get { return shortName; } }
+        public float length { get { return Animator.StateLength; } }
+        public float normalizedTime { get { return time / Animator.StateLength; } }
+        public bool IsName(string name)
+        {
+            int h = Animator.StringToHash(name);
+            return h == fullPath || h == shortName;
+        }
+    }
+
+    public class Animator : Behaviour
+    {
+        internal const float StateLength = 1f;
+
+        class LayerState { public string state = ""; public float time; }
+
+        public float speed = 1f;
+        public RuntimeAnimatorController runtimeAnimatorController;
+        // Host: the controller's layer names, in order (GetLayerIndex looks them up).
+        public string[] layerNames = { "Base Layer" };
+        List<KeyValuePair<string, StateMachineBehaviour>> stateBehaviours = new List<KeyValuePair<string, StateMachineBehaviour>>();
+
+        [NonSerialized] readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
+        [NonSerialized] readonly Dictionary<string, float> floats = new Dictionary<string, float>();
+        [NonSerialized] readonly Dictionary<string, int> ints = new Dictionary<string, int>();
+        [NonSerialized] readonly Dictionary<int, float> weights = new Dictionary<int, float>();
+        [NonSerialized] readonly Dictionary<int, LayerState> layers = new Dictionary<int, LayerState>();
+        [NonSerialized] readonly Vector3[] ikPositions = new Vector3[4];
+        [NonSerialized] readonly Quaternion[] ikRotations = { Quaternion.identity, Quaternion.identity, Quaternion.identity, Quaternion.identity };
+        [NonSerialized] readonly float[] ikPositionWeights = new float[4];
+        [NonSerialized] readonly float[] ikRotationWeights = new float[4];
+        [NonSerialized] internal Vector3 lookAtPosition;
+
+        // Host: attaches a behaviour to the state of that name (on every layer).
+        public void AddStateBehaviour(string state, StateMachineBehaviour b)
+        {
+            stateBehaviours.Add(new KeyValuePair<string, StateMachineBehaviour>(state, b));
+        }
+
+        public static int StringToHash(string name)
+        {
+            uint crc = 0xFFFFFFFFu;
+            foreach (byte b in Encoding.UTF8.GetBytes(name))
+            {
+                crc ^= b;
+                for (int k = 0; k < 8; k++) crc = (crc & 1u) != 0 ? (crc >> 1) ^ 0xEDB88320u : crc >> 1;
+            }
+            return unchecked((int)~crc);
+        }
+
+        public void SetBool(string name, bool value) { bools[name] = value; }
+        public bool GetBool(string name) { bool v; return bools.TryGetValue(name, out v) && v; }
+        public void SetTrigger(string name) { bools[name] = true; }
+        public void ResetTrigger(string name) { bools[name] = false; }
+        public void SetFloat(string name, float value) { floats[name] = value; }
+        // Damped form: the value is set at once.
+        public void SetFloat(string name, float value, float dampTime, float deltaTime) { floats[name] = value; }
+        public float GetFloat(string name) { float v; return floats.TryGetValue(name, out v) ? v : 0f; }
+        public void SetInteger(string name, int value) { ints[name] = value; }
+        public int GetInteger(string name) { int v; return ints.TryGetValue(name, out v) ? v : 0; }
+
+        public int GetLayerIndex(string layerName) { return Array.IndexOf(layerNames, layerName); }
+        public void SetLayerWeight(int layerIndex, float weight) { weights[layerIndex] = weight; }
+        public float GetLayerWeight(int layerIndex)
+        {
+            float w;
+            return weights.TryGetValue(layerIndex, out w) ? w : layerIndex == 0 ? 1f : 0f;
+        }
+
+        public void Play(string stateName) { Enter(-1, stateName, 0f); }
+        public void Play(string stateName, int layer) { Enter(layer, stateName, 0f); }
+        public void Play(string stateName, int layer, float normalizedTime) { Enter(layer, stateName, normalizedTime); }
+        public void CrossFade(string stateName, float normalizedTransitionDuration) { Enter(-1, stateName, 0f); }
+        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer) { Enter(layer, stateName, 0f); }
+        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration) { Enter(-1, stateName, 0f); }
+        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer) { Enter(layer, stateName, 0f); }
+        // Leaves recorder playback mode; the stand-in has no recorder, so there is nothing to leave.
+        public void StopPlayback() { }
+
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+        {
+            LayerState ls = Layer(layerIndex);
+            return new AnimatorStateInfo(LayerName(layerIndex), ls.state, ls.time);
+        }
+
+        // The body's centre: with no avatar, the mean position of the animated hierarchy.
+        public Vector3 bodyPosition
+        {
+            get
+            {
+                Vector3 sum = Vector3.zero;
+                int n = 0;
+                foreach (Transform t in GetComponentsInChildren<Transform>()) { sum += t.position; n++; }
+                return n > 0 ? sum / n : transform.position;
+            }
+        }
+
+        public void SetIKPosition(AvatarIKGoal goal, Vector3 goalPosition) { ikPositions[(int)goal] = goalPosition; }
+        public void SetIKRotation(AvatarIKGoal goal, Quaternion goalRotation) { ikRotations[(int)goal] = goalRotation; }
+        public void SetIKPositionWeight(AvatarIKGoal goal, float value) { ikPositionWeights[(int)goal] = Mathf.Clamp01(value); }
+        public void SetIKRotationWeight(AvatarIKGoal goal, float value) { ikRotationWeights[(int)goal] = Mathf.Clamp01(value); }
+        public Vector3 GetIKPosition(AvatarIKGoal goal) { return ikPositions[(int)goal]; }
+        public Quaternion GetIKRotation(AvatarIKGoal goal) { return ikRotations[(int)goal]; }
+        public float GetIKPositionWeight(AvatarIKGoal goal) { return ikPositionWeights[(int)goal]; }
+        public float GetIKRotationWeight(AvatarIKGoal goal) { return ikRotationWeights[(int)goal]; }
+        public void SetLookAtPosition(Vector3 lookAtPosition) { this.lookAtPosition = lookAtPosition; }
+
+        string LayerName(int layer) { return layer >= 0 && layer < layerNames.Length ? layerNames[layer] : "Layer " + layer; }
+
+        LayerState Layer(int layer)
+        {
+            LayerState ls;
+            if (!layers.TryGetValue(layer, out ls)) layers[layer] = ls = new LayerState();
+            return ls;
+        }
+
+        // Leaves the layer's current state (OnStateExit) and enters the named one (OnStateEnter).
+        void Enter(int layer, string stateName, float normalizedTime)
+        {
+            if (layer < 0) layer = 0;
+            LayerState ls = Layer(layer);
+            if (ls.state != "") Notify(layer, (b, info) => b.OnStateExit(this, info, layer));
+            ls.state = stateName;
+            ls.time = normalizedTime * StateLength;
+            Notify(layer, (b, info) => b.OnStateEnter(this, info, layer));
+        }
+
+        // Calls the behaviours attached to the layer's current state.
+        void Notify(int layer, Action<StateMachineBehaviour, AnimatorStateInfo> call)
+        {
+            string state = Layer(layer).state;
+            foreach (var entry in stateBehaviours.ToArray())
+                if (entry.Key == state && entry.Value != null) call(entry.Value, GetCurrentAnimatorStateInfo(layer));
+        }
+
+        internal override void EngineFrame()
+        {
+            var current = new List<KeyValuePair<int, LayerState>>(layers);
+            foreach (var l in current) l.Value.time += Time.deltaTime * speed;
+            foreach (var l in current)
+            {
+                int layer = l.Key;
+                if (l.Value.state != "") Notify(layer, (b, info) => b.OnStateUpdate(this, info, layer));
+            }
+            if (!enabled || destroyed) return;
+            foreach (Component c in gameObject.components.ToArray())
+            {
+                var mb = c as MonoBehaviour;
+                if (mb != null && mb.enabled && !mb.destroyed) Engine.Call(mb, "OnAnimatorIK", 0, true);
+            }
+        }
+    }
+}

@@ -1,0 +1,10 @@
+// Stand-in for Unity's immediate-mode GUI: nothing is drawn; the last label is kept for the host to read.
+namespace UnityEngine
+{
+    public static class GUI
+    {
+        public static string LastLabel { get; private set; }
+
+        public static void Label(Rect position, string text) { LastLabel = text; }
+    }
+}
