@@ -79,7 +79,9 @@ namespace Example
 
         public static Sprite Sprite(string name)
         {
-            return new Sprite { name = name };
+            UnityEngine.Sprite s = UnityEngine.Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+            s.name = name;
+            return s;
         }
 
         public static Material Material(string name)

@@ -34,11 +34,12 @@ namespace Example
                 Resources.Register(zombie, ZombiePrefab.Build(zombie));
         }
 
-        /// Loads scene 0 as the player does at launch.
+        /// Loads scene 0 as the player does at launch and runs its first frame.
         public static void Start()
         {
             Setup();
             SceneManager.LoadScene(0);
+            Engine.Step();
             Engine.Step();
         }
 

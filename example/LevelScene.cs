@@ -184,8 +184,8 @@ namespace Example
             var loader = Make.Obj("AsyncLoader", null, typeof(AsyncLoader)).GetComponent<AsyncLoader>();
             loader.prefabsToLoad = new[]
             {
-                Make.Prefab("Crate", null, typeof(MeshRenderer), typeof(BoxCollider)).transform,
-                Make.Prefab("Barrel", null, typeof(MeshRenderer), typeof(BoxCollider)).transform,
+                Make.Prefab("Crate", go => go.transform.position = new Vector3(-3f, 0.5f, 6f), typeof(MeshRenderer), typeof(BoxCollider)).transform,
+                Make.Prefab("Barrel", go => go.transform.position = new Vector3(3f, 0.5f, 6f), typeof(MeshRenderer), typeof(BoxCollider)).transform,
             };
         }
     }

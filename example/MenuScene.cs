@@ -12,85 +12,85 @@ namespace Example
 
         public static void Build()
         {
-            GameObject cam = Build.Obj("Main Camera", null, typeof(Camera));
+            GameObject cam = Example.Build.Obj("Main Camera", null, typeof(Camera));
             cam.tag = "MainCamera";
-            Transform canvas = Build.Ui("Canvas", null).transform;
+            Transform canvas = Example.Build.Ui("Canvas", null).transform;
 
             // MainMenu sits on the light tagged MainLight, where Purchaser looks for it.
-            GameObject menuObj = Build.Obj("MainMenu", null, typeof(Light));
+            GameObject menuObj = Example.Build.Obj("MainMenu", null, typeof(Light));
             menuObj.tag = "MainLight";
             var menu = menuObj.AddComponent<MainMenu>();
             menuObj.AddComponent<UnityADS>();
 
-            Transform status = Build.Ui("PurchaseStatusWindow", canvas).transform;
+            Transform status = Example.Build.Ui("PurchaseStatusWindow", canvas).transform;
             menu.purchaseStatusWindow = status;
-            menu.statusString = Build.Text("StatusString", status);
+            menu.statusString = Example.Build.Text("StatusString", status);
             status.gameObject.SetActive(false);
             menu.leaveADS = Hidden("LeaveADS", canvas);
             menu.weaponsContainer = Hidden("WeaponsContainer", canvas);
             menu.levelsContainer = Hidden("LevelsContainer", canvas);
             menu.multiplayerIndy = Hidden("MultiplayerIndy", menu.levelsContainer);
             menu.singleIndy = Hidden("SingleIndy", menu.levelsContainer);
-            menu.joinBtn = Build.Button("JoinButton", menu.levelsContainer).transform;
+            menu.joinBtn = Example.Build.Button("JoinButton", menu.levelsContainer).transform;
             menu.joinList = Hidden("JoinList", menu.levelsContainer);
 
             menu.SettingsWindow = Hidden("SettingsWindow", canvas);
-            menu.restartButton = Build.Button("RestartButton", menu.SettingsWindow).transform;
-            menu.resolGroup = Build.Ui("ResolutionGroup", menu.SettingsWindow).AddComponent<ToggleGroup>();
+            menu.restartButton = Example.Build.Button("RestartButton", menu.SettingsWindow).transform;
+            menu.resolGroup = Example.Build.Ui("ResolutionGroup", menu.SettingsWindow).AddComponent<ToggleGroup>();
             float[] gains = { 1f, 0.75f, 0.5f };
             menu.resolSettings = new Toggle[3];
             for (int i = 0; i < 3; i++)
             {
                 float gain = gains[i];
-                Toggle t = Build.Toggle("Resolution" + i, menu.resolGroup.transform, menu.resolGroup);
+                Toggle t = Example.Build.Toggle("Resolution" + i, menu.resolGroup.transform, menu.resolGroup);
                 t.onValueChanged.AddListener(on => { if (on) menu.GraphicSetting(gain); });
                 menu.resolSettings[i] = t;
             }
-            menu.rtShadows = Build.Toggle("RTShadowsToggle", menu.SettingsWindow);
-            menu.showFPS = Build.Toggle("ShowFPSToggle", menu.SettingsWindow);
+            menu.rtShadows = Example.Build.Toggle("RTShadowsToggle", menu.SettingsWindow);
+            menu.showFPS = Example.Build.Toggle("ShowFPSToggle", menu.SettingsWindow);
 
             menu.weapons = new MainMenu.WeaponStruct[10];
             for (int i = 0; i < 10; i++)
             {
-                Transform w = Build.Ui("Weapon" + i, menu.weaponsContainer).transform;
+                Transform w = Example.Build.Ui("Weapon" + i, menu.weaponsContainer).transform;
                 int num = i;
-                Build.Button("WeaponButton" + i, w, () => menu.OnWeaponPress(num));
-                Transform tint = Build.Ui("BuyTint", w).transform;
-                Text caption = Build.Text("Caption", tint, "BUY");
-                Build.Text("Price", caption.transform);
+                Example.Build.Button("WeaponButton" + i, w, () => menu.OnWeaponPress(num));
+                Transform tint = Example.Build.Ui("BuyTint", w).transform;
+                Text caption = Example.Build.Text("Caption", tint, "BUY");
+                Example.Build.Text("Price", caption.transform);
                 menu.weapons[i] = new MainMenu.WeaponStruct
                 {
-                    Img = Build.Image("Img", w),
-                    texEn = Build.Sprite("weapon" + i + "_en"),
-                    texDis = Build.Sprite("weapon" + i + "_dis"),
-                    Selector = Build.Image("Selector", w),
+                    Img = Example.Build.Image("Img", w),
+                    texEn = Example.Build.Sprite("weapon" + i + "_en"),
+                    texDis = Example.Build.Sprite("weapon" + i + "_dis"),
+                    Selector = Example.Build.Image("Selector", w),
                     buyTint = tint,
-                    weaponModel = Build.Obj("WeaponModel" + i, null).transform,
+                    weaponModel = Example.Build.Obj("WeaponModel" + i, null).transform,
                 };
             }
 
-            GameObject logo = Build.Ui("Logo", canvas, typeof(Image));
+            GameObject logo = Example.Build.Ui("Logo", canvas, typeof(Image));
             logo.GetComponent<Image>().enabled = false;
             menu.logo = logo.GetComponent<Image>();
             var anim = logo.AddComponent<logoAnim>();
-            anim.menuMusic = Build.Clip("menuMusic", 60f);
+            anim.menuMusic = Example.Build.Clip("menuMusic", 60f);
             anim.curve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.7f, 1.2f), new Keyframe(1f, 1f));
             anim.loopCurve = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 1f));
 
-            menu.totalFrags = Build.Text("TotalFrags", canvas);
-            menu.totalFunds = Build.Text("TotalFunds", canvas);
-            menu.Version = Build.Text("Version", canvas, "1004");
-            menu.fps = Build.Text("FPS", canvas);
-            menu.autoResolutionStatus = Build.Text("AutoResolutionStatus", canvas);
-            menu.godClip = Build.Clip("godClip");
+            menu.totalFrags = Example.Build.Text("TotalFrags", canvas);
+            menu.totalFunds = Example.Build.Text("TotalFunds", canvas);
+            menu.Version = Example.Build.Text("Version", canvas, "1004");
+            menu.fps = Example.Build.Text("FPS", canvas);
+            menu.autoResolutionStatus = Example.Build.Text("AutoResolutionStatus", canvas);
+            menu.godClip = Example.Build.Clip("godClip");
 
             // The sector panels, one per map, under the map chooser.
-            var chooser = Build.Ui("LevelChoose", menu.levelsContainer).AddComponent<LevelChoose>();
+            var chooser = Example.Build.Ui("LevelChoose", menu.levelsContainer).AddComponent<LevelChoose>();
             chooser.maps = new Transform[MenuMaps.Length];
             Transform loading = Hidden("LoadingScreen", canvas);
             for (int m = 0; m < MenuMaps.Length; m++)
             {
-                GameObject panel = Build.Ui(MenuMaps[m], chooser.transform);
+                GameObject panel = Example.Build.Ui(MenuMaps[m], chooser.transform);
                 var level = panel.AddComponent<LevelStart>();
                 level.mapName = MenuMaps[m];
                 level.loadingScreen = loading;
@@ -98,7 +98,7 @@ namespace Example
                 for (int s = 0; s < 3; s++)
                 {
                     int sector = s;
-                    Button b = Build.Button(MenuMaps[m] + "_sector" + s, panel.transform, () => level.StartLocation(sector));
+                    Button b = Example.Build.Button(MenuMaps[m] + "_sector" + s, panel.transform, () => level.StartLocation(sector));
                     b.interactable = false;
                     level.mapsButtons[s] = b;
                 }
@@ -106,27 +106,27 @@ namespace Example
             }
 
             // The multiplayer room list.
-            var rooms = Build.Ui("RoomListing", menu.levelsContainer).AddComponent<RoomListing>();
-            rooms.Content = Build.Ui("Content", rooms.transform).transform;
-            rooms.itemPrefab = (RectTransform)Build.Prefab("RoomRow", go =>
+            var rooms = Example.Build.Ui("RoomListing", menu.levelsContainer).AddComponent<RoomListing>();
+            rooms.Content = Example.Build.Ui("Content", rooms.transform).transform;
+            rooms.itemPrefab = (RectTransform)Example.Build.Prefab("RoomRow", go =>
             {
                 go.AddComponent<RectTransform>();
                 go.AddComponent<Image>();
                 go.AddComponent<Button>();
-                Build.Text("Text", go.transform);
+                Example.Build.Text("Text", go.transform);
             }).transform;
-            Build.Button("JoinRandomButton", menu.levelsContainer, rooms.JoinRandom);
+            Example.Build.Button("JoinRandomButton", menu.levelsContainer, rooms.JoinRandom);
 
-            Build.Obj("Purchaser", null, typeof(Purchaser));
-            Build.Text("BlinkText", canvas, "Tap to start").gameObject.AddComponent<BlinkText>();
-            Build.Obj("FPSCounter", null, typeof(fpsCounter));
-            GameObject links = Build.Ui("Links", canvas, typeof(TextPic));
+            Example.Build.Obj("Purchaser", null, typeof(Purchaser));
+            Example.Build.Text("BlinkText", canvas, "Tap to start").gameObject.AddComponent<BlinkText>();
+            Example.Build.Obj("FPSCounter", null, typeof(fpsCounter));
+            GameObject links = Example.Build.Ui("Links", canvas, typeof(TextPic));
             links.AddComponent<testHref>();
         }
 
         static Transform Hidden(string name, Transform parent)
         {
-            GameObject go = Build.Ui(name, parent);
+            GameObject go = Example.Build.Ui(name, parent);
             go.SetActive(false);
             return go.transform;
         }

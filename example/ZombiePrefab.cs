@@ -70,7 +70,6 @@ namespace Example
         {
             var zm = root.GetComponent<ZombieManager>();
             var ai = root.GetComponent<ZombiePlayMakerAction>();
-            root.GetComponent<PhotonView>().ObservedComponents.Add(zm);
             int water = LayerMask.NameToLayer("Water"), noCollision = LayerMask.NameToLayer("noCollision");
 
             // The ragdoll root: the agent moves it, the animator and RagdollControl_Lite sit on it.

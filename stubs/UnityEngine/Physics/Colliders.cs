@@ -14,7 +14,7 @@ namespace UnityEngine
         {
             get
             {
-                for (Transform t = transform; t != null; t = t.parent)
+                for (Transform t = transform; !ReferenceEquals(t, null); t = t.parent)
                     foreach (Component c in t.gameObject.components) if (c is Rigidbody && !c.destroyed) return (Rigidbody)c;
                 return null;
             }
@@ -26,32 +26,62 @@ namespace UnityEngine
         internal abstract Shape WorldShape();
         internal override void EngineActivation(bool active) { Physics.Track(this, active); }
 
-        // World position, rotation and scale of a transform in one walk up the hierarchy.
-        static void World(Transform t, out Vector3 pos, out Quaternion rot, out Vector3 scale)
+        // World pose of a transform: position p, rotation q, scale s. Plain float maths, as Mono
+        // runs the Vector3 and Quaternion operators several times slower.
+        struct Pose { public float px, py, pz, qx, qy, qz, qw, sx, sy, sz; }
+
+        static void World(Transform t, ref Pose w)
         {
-            Transform p = t.parent;
-            if (p == null) { pos = t.localPosition; rot = t.localRotation; scale = t.localScale; return; }
-            World(p, out pos, out rot, out scale);
-            pos += rot * Vector3.Scale(scale, t.localPosition);
-            rot = rot * t.localRotation;
-            scale = Vector3.Scale(scale, t.localScale);
+            Vector3 lp = t.localPosition, ls = t.localScale;
+            Quaternion lq = t.localRotation;
+            Transform parent = t.parent;
+            if (ReferenceEquals(parent, null))
+            {
+                w.px = lp.x; w.py = lp.y; w.pz = lp.z; w.qx = lq.x; w.qy = lq.y; w.qz = lq.z; w.qw = lq.w; w.sx = ls.x; w.sy = ls.y; w.sz = ls.z;
+                return;
+            }
+            World(parent, ref w);
+            Move(ref w, w.sx * lp.x, w.sy * lp.y, w.sz * lp.z);
+            float x = w.qw * lq.x + w.qx * lq.w + w.qy * lq.z - w.qz * lq.y, y = w.qw * lq.y + w.qy * lq.w + w.qz * lq.x - w.qx * lq.z,
+                z = w.qw * lq.z + w.qz * lq.w + w.qx * lq.y - w.qy * lq.x;
+            w.qw = w.qw * lq.w - w.qx * lq.x - w.qy * lq.y - w.qz * lq.z; w.qx = x; w.qy = y; w.qz = z;
+            w.sx *= ls.x; w.sy *= ls.y; w.sz *= ls.z;
+        }
+
+        // Moves the pose's position by (x, y, z) turned by its rotation.
+        static void Move(ref Pose w, float x, float y, float z)
+        {
+            float tx = 2f * (w.qy * z - w.qz * y), ty = 2f * (w.qz * x - w.qx * z), tz = 2f * (w.qx * y - w.qy * x);
+            w.px += x + w.qw * tx + (w.qy * tz - w.qz * ty); w.py += y + w.qw * ty + (w.qz * tx - w.qx * tz); w.pz += z + w.qw * tz + (w.qx * ty - w.qy * tx);
+        }
+
+        static Vector3 Centre(ref Pose w, Vector3 local)
+        {
+            Pose c = w;
+            Move(ref c, w.sx * local.x, w.sy * local.y, w.sz * local.z);
+            return new Vector3(c.px, c.py, c.pz);
         }
 
         // A box of local half size turned and scaled with the transform, then boxed along the world axes.
         internal Shape BoxShape(Vector3 localCenter, Vector3 half)
         {
-            Vector3 pos, s; Quaternion q;
-            World(transform, out pos, out q, out s);
-            Vector3 h = Vector3.Scale(half, s);
-            Vector3 ax = q * new Vector3(h.x, 0f, 0f), ay = q * new Vector3(0f, h.y, 0f), az = q * new Vector3(0f, 0f, h.z);
-            return Shape.Box(pos + q * Vector3.Scale(s, localCenter), new Vector3(Math.Abs(ax.x) + Math.Abs(ay.x) + Math.Abs(az.x),
-                Math.Abs(ax.y) + Math.Abs(ay.y) + Math.Abs(az.y), Math.Abs(ax.z) + Math.Abs(ay.z) + Math.Abs(az.z)));
+            var w = new Pose();
+            World(transform, ref w);
+            float hx = Physics.Abs(w.sx * half.x), hy = Physics.Abs(w.sy * half.y), hz = Physics.Abs(w.sz * half.z);
+            float x = w.qx, y = w.qy, z = w.qz, q = w.qw;
+            float r00 = 1f - 2f * (y * y + z * z), r01 = 2f * (x * y - z * q), r02 = 2f * (x * z + y * q);
+            float r10 = 2f * (x * y + z * q), r11 = 1f - 2f * (x * x + z * z), r12 = 2f * (y * z - x * q);
+            float r20 = 2f * (x * z - y * q), r21 = 2f * (y * z + x * q), r22 = 1f - 2f * (x * x + y * y);
+            return Shape.Box(Centre(ref w, localCenter), new Vector3(
+                Physics.Abs(r00) * hx + Physics.Abs(r01) * hy + Physics.Abs(r02) * hz,
+                Physics.Abs(r10) * hx + Physics.Abs(r11) * hy + Physics.Abs(r12) * hz,
+                Physics.Abs(r20) * hx + Physics.Abs(r21) * hy + Physics.Abs(r22) * hz));
         }
         internal Shape SphereShape(Vector3 localCenter, float radius)
         {
-            Vector3 pos, s; Quaternion q;
-            World(transform, out pos, out q, out s);
-            return Shape.Sphere(pos + q * Vector3.Scale(s, localCenter), radius * Math.Max(Math.Abs(s.x), Math.Max(Math.Abs(s.y), Math.Abs(s.z))));
+            var w = new Pose();
+            World(transform, ref w);
+            return Shape.Sphere(Centre(ref w, localCenter), radius * Math.Max(Physics.Abs(w.sx), Math.Max(Physics.Abs(w.sy), Physics.Abs(w.sz))));
         }
         // Capsules stand upright along local y: a sphere when short, else a box around them.
         internal Shape CapsuleShape(Vector3 localCenter, float radius, float height)

@@ -178,7 +178,7 @@ namespace UnityEngine
             for (int i = 0; i < 3; i++)
             {
                 if (o[i] < lo[i] || o[i] > hi[i]) inside = false;
-                if (Math.Abs(d[i]) < 1e-9f)
+                if (Abs(d[i]) < 1e-9f)
                 {
                     if (o[i] < lo[i] || o[i] > hi[i]) return false;
                     continue;
@@ -195,8 +195,8 @@ namespace UnityEngine
         // True when a and b touch; n is the way to push a out of b, depth how far.
         static bool Overlap(Shape a, Shape b, out Vector3 n, out float depth)
         {
-            n = Vector3.up; depth = 0f;
-            for (int i = 0; i < 3; i++) if (Math.Abs(a.c[i] - b.c[i]) > a.e[i] + b.e[i]) return false;
+            n = new Vector3(0f, 1f, 0f); depth = 0f;
+            if (Abs(a.c.x - b.c.x) > a.e.x + b.e.x || Abs(a.c.y - b.c.y) > a.e.y + b.e.y || Abs(a.c.z - b.c.z) > a.e.z + b.e.z) return false;
             if (a.sphere && b.sphere)
             {
                 Vector3 d = a.c - b.c;
@@ -225,11 +225,14 @@ namespace UnityEngine
             n = Vector3.up; depth = float.PositiveInfinity;
             for (int i = 0; i < 3; i++)
             {
-                float o = ext[i] - Math.Abs(rel[i]);
+                float o = ext[i] - Abs(rel[i]);
                 if (o < depth) { depth = o; n = Vector3.zero; n[i] = rel[i] >= 0f ? 1f : -1f; }
             }
             return depth >= 0f;
         }
+
+        // Plain compare: Math.Abs(float) is a native call under Mono.
+        internal static float Abs(float v) { return v < 0f ? -v : v; }
 
         static long Key(Collider a, Collider b)
         {
@@ -260,21 +263,24 @@ namespace UnityEngine
             Triggers(live);
         }
 
-        static int Depth(Transform t) { int d = 0; for (; t.parent != null; t = t.parent) d++; return d; }
+        static int Depth(Transform t) { int d = 0; for (; !ReferenceEquals(t.parent, null); t = t.parent) d++; return d; }
 
         // Moves one body by its velocity in a few substeps, pushing it out of every solid collider
         // of another hierarchy it runs into. Parents move first; a child is then put where its own
-        // motion takes it from its start.
+        // motion takes it from its start. A sleeping body stays, until it is moved or loses a contact.
         static void Move(Rigidbody b, List<Entry> own, Vector3 start, float dt, List<Entry> live, Dictionary<long, Collider[]> contacts)
         {
-            if (b.restSteps >= Rigidbody.SleepSteps)
+            if (b.IsSleeping())
             {
-                b.transform.position = start;
-                foreach (var pair in contactPairs)
-                    if (own.Any(e => e.c == pair.Value[0] || e.c == pair.Value[1])) contacts[pair.Key] = pair.Value;
-                foreach (Entry e in own) e.Refresh();
-                return;
+                if ((start - b.restPosition).sqrMagnitude < 1e-8f && b.contacts.All(p => p.Value[0].Live && p.Value[1].Live))
+                {
+                    b.transform.position = start;
+                    foreach (var pair in b.contacts) contacts[pair.Key] = pair.Value;
+                    return;
+                }
+                b.restSteps = 0;
             }
+            b.contacts.Clear();
             Vector3 v = b.velocityField;
             if (b.useGravity) v += gravity * dt;
             v *= Mathf.Clamp01(1f - b.drag * dt);
@@ -292,8 +298,10 @@ namespace UnityEngine
                     foreach (Entry o in live)
                     {
                         Vector3 n; float depth;
-                        if (o.c.isTrigger || o.rb == b || o.root == e.root || !Overlap(e.s, o.s, out n, out depth)) continue;
-                        contacts[Key(e.c, o.c)] = new[] { e.c, o.c };
+                        if (o.c.isTrigger || ReferenceEquals(o.rb, b) || ReferenceEquals(o.root, e.root) || !Overlap(e.s, o.s, out n, out depth)) continue;
+                        var pair = new KeyValuePair<long, Collider[]>(Key(e.c, o.c), new[] { e.c, o.c });
+                        if (!contacts.ContainsKey(pair.Key)) b.contacts.Add(pair);
+                        contacts[pair.Key] = pair.Value;
                         pos += n * depth;
                         b.transform.position = pos;
                         e.Refresh();
@@ -306,6 +314,7 @@ namespace UnityEngine
             if (grounded) { v.x *= 0.8f; v.z *= 0.8f; }
             b.velocityField = v;
             b.restSteps = v.sqrMagnitude < 0.01f ? b.restSteps + 1 : 0;
+            b.restPosition = pos;
         }
 
         static void Triggers(List<Entry> live)
@@ -320,7 +329,7 @@ namespace UnityEngine
                 {
                     Entry o = live[j];
                     Vector3 n; float depth;
-                    if (i == j || (o.c.isTrigger && j < i) || o.c.gameObject == a.c.gameObject || (a.rb != null && a.rb == o.rb)) continue;
+                    if (i == j || (o.c.isTrigger && j < i) || ReferenceEquals(o.c.gameObject, a.c.gameObject) || (!ReferenceEquals(a.rb, null) && ReferenceEquals(a.rb, o.rb))) continue;
                     if (Overlap(a.s, o.s, out n, out depth)) now[Key(a.c, o.c)] = new[] { a.c, o.c };
                 }
             }
@@ -350,9 +359,14 @@ namespace UnityEngine
         // As in Unity, physics messages reach disabled behaviours too.
         internal static void Deliver(GameObject go, string message, object arg)
         {
-            if (go == null || !go.activeInHierarchy) return;
-            foreach (MonoBehaviour mb in go.components.OfType<MonoBehaviour>().ToArray())
-                if (!mb.destroyed) Engine.Call(mb, message, arg, true);
+            if (ReferenceEquals(go, null) || !go.activeInHierarchy) return;
+            List<MonoBehaviour> targets = null;
+            foreach (Component c in go.components)
+            {
+                var mb = c as MonoBehaviour;
+                if (mb != null) (targets ?? (targets = new List<MonoBehaviour>())).Add(mb);
+            }
+            if (targets != null) foreach (MonoBehaviour mb in targets) if (!mb.destroyed) Engine.Call(mb, message, arg, true);
         }
     }
 }

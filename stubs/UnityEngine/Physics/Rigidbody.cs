@@ -1,5 +1,6 @@
 // Stand-in for Unity's Rigidbody (moved by Physics.EngineStep) and ConfigurableJoint (holds its values).
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -15,6 +16,8 @@ namespace UnityEngine
         bool centerOfMassSet;
         Vector3 centerOfMassField;
         [NonSerialized] internal int restSteps;
+        [NonSerialized] internal Vector3 restPosition;
+        [NonSerialized] internal readonly List<KeyValuePair<long, Collider[]>> contacts = new List<KeyValuePair<long, Collider[]>>();
         internal const int SleepSteps = 25;
 
         public bool isKinematic { get { return kinematic; } set { kinematic = value; restSteps = 0; } }
