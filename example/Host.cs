@@ -68,7 +68,7 @@ namespace Example
                     else Input.SetButton(p[1], down);
                     break;
                 case "axis":
-                    Input.SetAxis(p[1], Float(p[2]));
+                    Input.SetAxis(string.Join(" ", p.Skip(1).Take(p.Length - 2)), Float(p[p.Length - 1]));
                     break;
                 case "touch":
                     SetTouch(int.Parse(p[1]), (TouchPhase)Enum.Parse(typeof(TouchPhase), p[2], true), Float(p[3]), Float(p[4]));

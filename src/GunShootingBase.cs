@@ -70,6 +70,9 @@ public class GunShootingBase : MonoBehaviour {
 
 	protected void Init() 
 	{
+		// Subclasses call Init from Start or Awake while OnEnable calls it too: only the first call runs.
+		if (!isNotInit)
+			return;
 		zInput = transform.root.GetComponentInChildren<ZPlayerInput>();
 		pView = transform.root.GetComponentInChildren<PhotonView>();
 		pm =  transform.root.GetComponent<PlayerMovement>();

@@ -106,7 +106,7 @@ namespace UnityEngine
         }
 
         // A UI object's Transform is a RectTransform: adding one replaces the plain Transform.
-        RectTransform MakeRectTransform()
+        internal RectTransform MakeRectTransform()
         {
             var rt = transformField as RectTransform;
             if (rt != null) return rt;

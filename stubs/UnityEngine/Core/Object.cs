@@ -75,16 +75,20 @@ namespace UnityEngine
             GameObject source = original as GameObject ?? ((Component)original).gameObject;
             var map = new Dictionary<Object, Object>();
             Engine.BeginDefer();
-            GameObject copy = CopyHierarchy(source, map);
-            foreach (var pair in map.ToList())
-                if (pair.Key is Component && !(pair.Key is Transform)) CopyFields(pair.Key, pair.Value, map);
-            copy.name = source.name + "(Clone)";
-            Transform t = copy.transform;
-            if (parent != null) t.SetParent(parent, worldStays);
-            if (position.HasValue) { t.position = position.Value; t.rotation = rotation.Value; }
-            else if (parent != null && !worldStays) { t.localPosition = source.transform.localPosition; t.localRotation = source.transform.localRotation; }
-            else { t.position = source.transform.position; t.rotation = source.transform.rotation; }
-            Engine.EndDefer();
+            GameObject copy;
+            try
+            {
+                copy = CopyHierarchy(source, map);
+                foreach (var pair in map.ToList())
+                    if (pair.Key is Component && !(pair.Key is Transform)) CopyFields(pair.Key, pair.Value, map);
+                copy.name = source.name + "(Clone)";
+                Transform t = copy.transform;
+                if (parent != null) t.SetParent(parent, worldStays);
+                if (position.HasValue) { t.position = position.Value; t.rotation = rotation.Value; }
+                else if (parent != null && !worldStays) { t.localPosition = source.transform.localPosition; t.localRotation = source.transform.localRotation; }
+                else { t.position = source.transform.position; t.rotation = source.transform.rotation; }
+            }
+            finally { Engine.EndDefer(); }
             return original is GameObject ? copy : map[original];
         }
 
@@ -92,6 +96,8 @@ namespace UnityEngine
         {
             var go = new GameObject(src.name, false);
             go.tag = src.tag; go.layer = src.layer; go.activeSelfField = src.activeSelf;
+            var rect = src.transform as RectTransform;
+            if (rect != null) go.MakeRectTransform().sizeDelta = rect.sizeDelta;
             map[src] = go; map[src.transform] = go.transform;
             go.transform.localPosition = src.transform.localPosition;
             go.transform.localRotation = src.transform.localRotation;
