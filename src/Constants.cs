@@ -53,6 +53,7 @@ public class Constants : MonoBehaviour {
 		{"map3_0", "0;1;0;1;0;0"},
 		{"map3_1", "1;0;1;0;1;0"},
 		{"map3_2", "0;1;0;1;0;1"},
+		{"map_survive_0", "1;1;1;1;1;1"},
 
 		{"all_perks", "1;1;1;1;1;1"},
 	};
@@ -73,6 +74,7 @@ public class Constants : MonoBehaviour {
 		{"map3_0", false},
 		{"map3_1", true},
 		{"map3_2", false},
+		{"map_survive_0", false},
 	};
 
 	public static Dictionary<string, float> fastZombies = new Dictionary<string, float>{
@@ -87,6 +89,7 @@ public class Constants : MonoBehaviour {
 		{"map3_0", 0.3f},
 		{"map3_1", 1f},
 		{"map3_2", 0.5f},
+		{"map_survive_0", 0.3f},
 	};
 
 	[Serializable]
