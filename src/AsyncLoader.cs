@@ -7,6 +7,7 @@ public class AsyncLoader : MonoBehaviour {
 	public Transform[] prefabsToLoad;
 
 	void Start () {
+		StartCoroutine(LoadAsync());
 	}
 
 	/// <summary>

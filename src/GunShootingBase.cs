@@ -127,8 +127,7 @@ public class GunShootingBase : MonoBehaviour {
 
 	public void MSG_AmmoPicked()
 	{
-		// Lowers the pending count for this slot; the OnEnable loop lowers it a second time for
-		// each pickup it applies.
+		// Lowers the pending count for this slot, once for each pickup applied.
 		GunShootingBase.ammoPicked[weaponSlot]--;
 		cartridges += pickCartridges;
 		if ((zInput.isLocal) && (!zInput.isAI)) 
@@ -172,7 +171,6 @@ public class GunShootingBase : MonoBehaviour {
 		}
 		while (GunShootingBase.ammoPicked[weaponSlot] > 0) {
 			MSG_AmmoPicked();
-			GunShootingBase.ammoPicked[weaponSlot]--;
 		}
 		GetLutPossibility();
 		animatorObj.SetFloat ("PistolNumber", pistolNumber);

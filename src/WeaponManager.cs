@@ -84,7 +84,8 @@ public class WeaponManager : MonoBehaviour
 
     public void InstantiateActiveWeapon()
     {
-
+        int id = weaponNumber == 0 ? pistol_ID : (weaponNumber == 1 ? rifle1_ID : rifle2_ID);
+        Instantiate(weaponPrefabs[id], weapons[id].position, weapons[id].rotation);
     }
 
     private void InstantiateRandomWeapon() {

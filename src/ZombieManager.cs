@@ -771,6 +771,7 @@ public class ZombieManager : MonoBehaviour {
 		PlayerMovement.DeleteZombie (animator.GetInstanceID());
 		HUDProcessing.i_frags_zombies++;
 		UpdateFragStat ();
+		GiveLut ();
 		ragdollControl.shotByBullet = true;
 		ragdollControl.shotInHead = true;
 		pView.RPC ("RPC_SetDead", PhotonTargets.AllBuffered, null);
