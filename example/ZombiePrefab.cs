@@ -70,7 +70,7 @@ namespace Example
         {
             var zm = root.GetComponent<ZombieManager>();
             var ai = root.GetComponent<ZombiePlayMakerAction>();
-            int water = LayerMask.NameToLayer("Water"), noCollision = LayerMask.NameToLayer("noCollision");
+            int noCollision = LayerMask.NameToLayer("noCollision");
 
             // The ragdoll root: the agent moves it, the animator and RagdollControl_Lite sit on it.
             GameObject bodyObj = Example.Build.Obj("Body", root.transform, typeof(Animator), typeof(NavMeshAgent), typeof(RagdollControl_Lite));
@@ -91,10 +91,10 @@ namespace Example
 
             // The 16 bones, tagged Enemy on layer Water, kinematic until the ragdoll takes over.
             var b = new Transform[16];
-            b[11] = Bone("Hips", body, new Vector3(0f, 1f, 0f));
-            b[10] = Bone("LowTorso", b[11], new Vector3(0f, 0.2f, 0f));
-            b[9] = Bone("UpTorso", b[10], new Vector3(0f, 0.25f, 0f));
-            b[0] = Bone("Head", b[9], new Vector3(0f, 0.35f, 0f));
+            b[11] = Bone(BodyNames[11], body, new Vector3(0f, 1f, 0f));
+            b[10] = Bone(BodyNames[10], b[11], new Vector3(0f, 0.2f, 0f));
+            b[9] = Bone(BodyNames[9], b[10], new Vector3(0f, 0.25f, 0f));
+            b[0] = Bone(BodyNames[0], b[9], new Vector3(0f, 0.35f, 0f));
             Box(b[11], new Vector3(0.42f, 0.26f, 0.26f), Vector3.zero);
             Box(b[10], new Vector3(0.42f, 0.26f, 0.26f), new Vector3(0f, 0.1f, 0f));
             Box(b[9], new Vector3(0.46f, 0.3f, 0.28f), new Vector3(0f, 0.12f, 0f));
@@ -107,10 +107,10 @@ namespace Example
                 int upLeg = 6 + 2 * side, leg = 5 + 2 * side;
 
                 // Arms held forward, as a zombie walks.
-                b[shoulder] = Bone(s + "Shoulder", b[9], new Vector3(0.25f * x, 0.15f, 0f));
-                b[elbow] = Bone(s + "Elbow", b[shoulder], new Vector3(0f, 0f, 0.28f));
-                b[arm] = Bone(s + "Arm", b[shoulder], new Vector3(0f, 0f, 0.3f));
-                b[palm] = Bone(s + "Palm", b[arm], new Vector3(0f, 0f, 0.27f));
+                b[shoulder] = Bone(BodyNames[shoulder], b[9], new Vector3(0.25f * x, 0.15f, 0f));
+                b[elbow] = Bone(BodyNames[elbow], b[shoulder], new Vector3(0f, 0f, 0.28f));
+                b[arm] = Bone(BodyNames[arm], b[shoulder], new Vector3(0f, 0f, 0.3f));
+                b[palm] = Bone(BodyNames[palm], b[arm], new Vector3(0f, 0f, 0.27f));
                 Box(b[shoulder], new Vector3(0.12f, 0.12f, 0.28f), new Vector3(0f, 0f, 0.14f));
                 Sphere(b[elbow], 0.06f, Vector3.zero);
                 Box(b[arm], new Vector3(0.1f, 0.1f, 0.26f), new Vector3(0f, 0f, 0.13f));
@@ -122,8 +122,8 @@ namespace Example
                 attack.GetComponent<SphereCollider>().isTrigger = true;
                 attack.GetComponent<SphereCollider>().radius = 0.25f;
 
-                b[upLeg] = Bone(s + "UpLeg", b[11], new Vector3(0.12f * x, -0.05f, 0f));
-                b[leg] = Bone(s + "Leg", b[upLeg], new Vector3(0f, -0.45f, 0f));
+                b[upLeg] = Bone(BodyNames[upLeg], b[11], new Vector3(0.12f * x, -0.05f, 0f));
+                b[leg] = Bone(BodyNames[leg], b[upLeg], new Vector3(0f, -0.45f, 0f));
                 Box(b[upLeg], new Vector3(0.16f, 0.45f, 0.16f), new Vector3(0f, -0.22f, 0f));
                 Box(b[leg], new Vector3(0.12f, 0.45f, 0.12f), new Vector3(0f, -0.22f, 0f));
 
