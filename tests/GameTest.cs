@@ -13,12 +13,13 @@ public abstract class GameTest : IDisposable
 {
     readonly TextWriter console = Console.Out;
     readonly StringWriter log = new StringWriter();
+    static readonly string prefsFile = Path.Combine(Path.GetTempPath(), "game-tests-" + System.Diagnostics.Process.GetCurrentProcess().Id + ".txt");
 
     protected GameTest()
     {
         Console.SetOut(log);
         Engine.UnloadAll();
-        PlayerPrefs.FilePath = Path.Combine(Path.GetTempPath(), "game-tests-prefs.txt");
+        PlayerPrefs.FilePath = prefsFile;
         PlayerPrefs.DeleteAll();
         Time.timeScale = 1f;
         MainMenu.godMode = false;
@@ -61,6 +62,7 @@ public abstract class GameTest : IDisposable
     public void Dispose()
     {
         Engine.UnloadAll();
+        File.Delete(prefsFile);
         Console.SetOut(console);
         if (Log.Contains("Exception")) console.WriteLine(Log);
     }
