@@ -23,7 +23,8 @@ public abstract class GameTest : IDisposable
         PlayerPrefs.DeleteAll();
         Time.timeScale = 1f;
         MainMenu.godMode = false;
-        PhotonNetwork.offlineMode = false;
+        PhotonServer.Reset();
+        UnityEngine.Purchasing.StandardPurchasingModule.TestPaid = false;
         Host.Setup();
     }
 
