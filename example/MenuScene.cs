@@ -32,7 +32,9 @@ namespace Example
             menu.multiplayerIndy = Hidden("MultiplayerIndy", menu.levelsContainer);
             menu.singleIndy = Hidden("SingleIndy", menu.levelsContainer);
             menu.joinBtn = Example.Build.Button("JoinButton", menu.levelsContainer).transform;
-            menu.joinList = Hidden("JoinList", menu.levelsContainer);
+            // The room list is a window of its own: while it connects no sector panel is active, since
+            // each active LevelStart answers OnConnectedToMaster by creating a room.
+            menu.joinList = Hidden("JoinList", canvas);
 
             menu.SettingsWindow = Hidden("SettingsWindow", canvas);
             menu.restartButton = Example.Build.Button("RestartButton", menu.SettingsWindow).transform;
@@ -105,8 +107,8 @@ namespace Example
                 chooser.maps[m] = panel.transform;
             }
 
-            // The multiplayer room list.
-            var rooms = Example.Build.Ui("RoomListing", menu.levelsContainer).AddComponent<RoomListing>();
+            // The multiplayer room list, opened by JoinButton; OpenLevelsContainer leads back.
+            var rooms = Example.Build.Ui("RoomListing", menu.joinList).AddComponent<RoomListing>();
             rooms.Content = Example.Build.Ui("Content", rooms.transform).transform;
             rooms.itemPrefab = (RectTransform)Example.Build.Prefab("RoomRow", go =>
             {
@@ -115,7 +117,13 @@ namespace Example
                 go.AddComponent<Button>();
                 Example.Build.Text("Text", go.transform);
             }).transform;
-            Example.Build.Button("JoinRandomButton", menu.levelsContainer, rooms.JoinRandom);
+            Example.Build.Button("JoinRandomButton", menu.joinList, rooms.JoinRandom);
+            menu.joinBtn.GetComponent<Button>().onClick.AddListener(() =>
+            {
+                menu.levelsContainer.gameObject.SetActive(false);
+                menu.joinList.gameObject.SetActive(true);
+                rooms.JoinPressed();
+            });
 
             Example.Build.Obj("Purchaser", null, typeof(Purchaser));
             Example.Build.Text("BlinkText", canvas, "Tap to start").gameObject.AddComponent<BlinkText>();
