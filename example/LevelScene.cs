@@ -171,6 +171,11 @@ namespace Example
             fire.GetComponent<Light>().range = 8f;
             fire.GetComponent<LightPulsation>().pulseGain = 0.1f;
 
+            // The flame's one-shot animation, playing from the start: its end switches the animator off.
+            var fireAnim = Make.Obj("FireAnim", null, new Vector3(-6f, 0.5f, 8f), typeof(Animator)).GetComponent<Animator>();
+            fireAnim.AddStateBehaviour("Burst", new animatorFireEnd());
+            fireAnim.Play("Burst");
+
             // Lit only on night maps (LevelManager.isNight).
             Make.Obj("NightLamp", null, new Vector3(6f, 3f, 8f), typeof(Light), typeof(LighterEnable));
 

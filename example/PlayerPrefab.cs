@@ -198,6 +198,10 @@ namespace Example
                 var ps = go.AddComponent<ParticleSystem>();
                 var collision = ps.collision;
                 collision.enabled = true;
+                // Its particles fall the 30 m and more from where it appears to the aim point.
+                var main = ps.main;
+                main.startSpeed = 20f;
+                main.startLifetime = 3f;
                 go.AddComponent<RedeemerBomb>();
                 go.AddComponent<MeshRenderer>();
             }).transform;

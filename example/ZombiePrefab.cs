@@ -76,6 +76,8 @@ namespace Example
             GameObject bodyObj = Example.Build.Obj("Body", root.transform, typeof(Animator), typeof(NavMeshAgent), typeof(RagdollControl_Lite));
             Transform body = bodyObj.transform;
             var animator = bodyObj.GetComponent<Animator>();
+            // The bump reaction BullHandler plays: leaving it clears a hit flag set meanwhile.
+            animator.AddStateBehaviour("HitFrontal", new resetState());
             var agent = bodyObj.GetComponent<NavMeshAgent>();
             agent.speed = 1.5f;
             agent.stoppingDistance = 1.2f;

@@ -1,16 +1,18 @@
 // Stand-in for Unity's ParticleSystem: playing and module settings, and particle collision as a
-// forward ray (while playing and emitting with its collision module on, each physics step).
+// forward ray as far as a particle travels, startSpeed x startLifetime (while playing and emitting
+// with its collision module on, each physics step).
 namespace UnityEngine
 {
     public enum ParticleSystemSimulationSpace { Local, World, Custom }
 
     public class ParticleSystem : Component
     {
-        const float CollisionReach = 20f;
         bool playing = true;
         bool emitting = true;
         bool collides;
         float duration = 5f;
+        // 20 m of travel unless the host sets them.
+        float startSpeed = 5f, startLifetime = 4f;
         ParticleSystemSimulationSpace simulationSpace;
 
         public bool isPlaying { get { return playing && gameObject.activeInHierarchy; } }
@@ -27,6 +29,8 @@ namespace UnityEngine
             internal MainModule(ParticleSystem ps) { this.ps = ps; }
             public float duration { get { return ps.duration; } set { ps.duration = value; } }
             public ParticleSystemSimulationSpace simulationSpace { get { return ps.simulationSpace; } set { ps.simulationSpace = value; } }
+            public float startSpeed { get { return ps.startSpeed; } set { ps.startSpeed = value; } }
+            public float startLifetime { get { return ps.startLifetime; } set { ps.startLifetime = value; } }
         }
 
         public struct EmissionModule
@@ -53,7 +57,7 @@ namespace UnityEngine
         {
             if (!playing || !emitting || !collides) return;
             Transform t = transform;
-            foreach (RaycastHit hit in Physics.Cast(t.position, t.forward, 0f, CollisionReach, Physics.AllLayers, QueryTriggerInteraction.Ignore))
+            foreach (RaycastHit hit in Physics.Cast(t.position, t.forward, 0f, startSpeed * startLifetime, Physics.AllLayers, QueryTriggerInteraction.Ignore))
             {
                 if (hit.collider.transform.root == t.root) continue;
                 Physics.Deliver(hit.collider.gameObject, "OnParticleCollision", gameObject);
