@@ -37,8 +37,11 @@ public class HUDProcessing : MonoBehaviour {
 	bool levelEnded;
 
 	void Start () {
-		i_frags_zombies = 0;
-		i_frags_players = 0;
+		// Bots and remote players carry a HUD too; only the local player's starts the count.
+		if (playerSpawner != null) {
+			i_frags_zombies = 0;
+			i_frags_players = 0;
+		}
 		deadzoneAlarm.gameObject.SetActive (false);
 		proximityAlarm.gameObject.SetActive (false);
 
