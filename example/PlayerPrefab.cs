@@ -81,6 +81,14 @@ namespace Example
             hullBox.center = new Vector3(0f, 1f, 0.5f);
             hullBox.size = new Vector3(0.8f, 1.6f, 0.6f);
 
+            // The body's hit box: bullets reach a player through it (an AI bot turns its
+            // CharacterController off).
+            GameObject hitbox = Make.Obj("Hitbox", body, typeof(BoxCollider));
+            hitbox.tag = "Player";
+            hitbox.layer = playerLayer;
+            hitbox.GetComponent<BoxCollider>().center = new Vector3(0f, 0.9f, 0f);
+            hitbox.GetComponent<BoxCollider>().size = new Vector3(0.6f, 1.8f, 0.4f);
+
             pm.animatorObj = body;
             pm.fpsCam = Make.Obj("FpsCam", body, new Vector3(0f, 1.7f, 0.15f)).transform;
             pm.fpsCamAiming = Make.Obj("FpsCamAiming", body, new Vector3(0.1f, 1.6f, 0.3f)).transform;
