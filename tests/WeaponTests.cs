@@ -333,7 +333,7 @@ public class WeaponTests : GameTest
     }
 
     [Fact]
-    public void BarrierHoldsWhileStayedInAndLetsGoWhenLeft()
+    public void BarrierHoldsWhileStayedInAndLetsGoWhenLeftOrGone()
     {
         StartLevel();
         GameObject barrier = GameObject.Find("barrier"), warning = Find<LutPickup>("PlayerModel").mustClearWarning.gameObject;
@@ -344,6 +344,14 @@ public class WeaponTests : GameTest
         Assert.True(warning.activeSelf);
         barrier.transform.position = home;
         Do("wait 0.1");
+        Assert.Equal(1f, PM.horizontalClamp);
+        Assert.False(warning.activeSelf);
+        barrier.transform.position = Player.transform.position;
+        Do("wait 0.5");
+        barrier.SetActive(false);
+        Do("wait 0.1");
+        Assert.Equal(0f, PM.horizontalClamp);
+        Do("wait 0.6");
         Assert.Equal(1f, PM.horizontalClamp);
         Assert.False(warning.activeSelf);
     }

@@ -335,11 +335,14 @@ namespace UnityEngine
             }
             var before = triggerPairs;
             triggerPairs = now;
+            // As in Unity, a pair whose collider was disabled, deactivated or destroyed gets no exit.
             foreach (var pair in before)
-                if (!now.ContainsKey(pair.Key)) SendBoth(pair.Value, "OnTriggerExit");
+                if (!now.ContainsKey(pair.Key) && Live(pair.Value[0]) && Live(pair.Value[1])) SendBoth(pair.Value, "OnTriggerExit");
             foreach (var pair in now)
                 SendBoth(pair.Value, before.ContainsKey(pair.Key) ? "OnTriggerStay" : "OnTriggerEnter");
         }
+
+        static bool Live(Collider c) { return !c.destroyed && c.enabled && c.gameObject.activeInHierarchy; }
 
         static void SendBoth(Collider[] pair, string message)
         {
