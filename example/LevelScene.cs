@@ -45,7 +45,8 @@ namespace Example
             for (int i = 0; i < 3; i++)
                 Make.Obj("SpawnPoint" + i, spawn.transform, new Vector3(4f * (i - 1), 0f, 0f), typeof(MeshRenderer));
 
-            Spawners();
+            // map3's last sector adds the AI bot, a player copy: its spawner sits in that sector's zone.
+            Spawners(mapName == "map3" ? level.zones[2] : null);
             Loot();
             MapBorder();
             Radar();
@@ -78,7 +79,7 @@ namespace Example
 
         // Three spawners of 2 zombies each (zombiesGoal 6) within reach of the spawn points; the
         // right one is a side-scroller spawner that lowers the barrier once emptied.
-        static void Spawners()
+        static void Spawners(Transform botZone)
         {
             GameObject barrier = Make.Obj("barrier", null, new Vector3(16f, 2f, 0f), typeof(BoxCollider), typeof(ZSpawnerBarrier));
             barrier.GetComponent<BoxCollider>().isTrigger = true;
@@ -104,6 +105,15 @@ namespace Example
                     z.SideScroller = true;
                     z.barrier = barrier.GetComponent<ZSpawnerBarrier>();
                 }
+            }
+
+            // The bot stands behind the spawn points facing them (+z), within its 20-unit radar.
+            if (botZone != null)
+            {
+                var bot = Make.Obj("BotSpawner", botZone, typeof(ZSpawner)).GetComponent<ZSpawner>();
+                bot.transform.position = new Vector3(0f, 0f, -12f);
+                bot.zombies = zombies;
+                bot.spawnHumanBot = true;
             }
         }
 

@@ -81,6 +81,19 @@ namespace Example
             hullBox.center = new Vector3(0f, 1f, 0.5f);
             hullBox.size = new Vector3(0.8f, 1.6f, 0.6f);
 
+            // The bot (ZSpawner spawns _M or _F; players spawn as _S) has its CharacterController
+            // turned off by AIProcessor: its body's hit box is what shots and its own radar meet.
+            if (faction != "S")
+            {
+                GameObject hitbox = Make.Obj("Hitbox", body, typeof(CapsuleCollider));
+                hitbox.tag = "Player";
+                hitbox.layer = playerLayer;
+                var capsule = hitbox.GetComponent<CapsuleCollider>();
+                capsule.center = new Vector3(0f, 0.9f, 0f);
+                capsule.radius = 0.4f;
+                capsule.height = 1.8f;
+            }
+
             pm.animatorObj = body;
             pm.fpsCam = Make.Obj("FpsCam", body, new Vector3(0f, 1.7f, 0.15f)).transform;
             pm.fpsCamAiming = Make.Obj("FpsCamAiming", body, new Vector3(0.1f, 1.6f, 0.3f)).transform;
