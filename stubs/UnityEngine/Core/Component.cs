@@ -64,7 +64,7 @@ namespace UnityEngine
         [NonSerialized] internal readonly MonoBehaviour owner;
         [NonSerialized] internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         [NonSerialized] internal object waitingOn;
-        [NonSerialized] internal float resumeAt;
+        [NonSerialized] internal double resumeAt;
         [NonSerialized] internal int frame;
         [NonSerialized] internal bool done;
         internal Coroutine(MonoBehaviour owner, IEnumerator routine) { this.owner = owner; stack.Push(routine); }

@@ -19,14 +19,14 @@ namespace UnityEngine
         static readonly List<Component> engineComponents = new List<Component>();
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly List<Invocation> invocations = new List<Invocation>();
-        static readonly List<KeyValuePair<Object, float>> destroys = new List<KeyValuePair<Object, float>>();
+        static readonly List<KeyValuePair<Object, double>> destroys = new List<KeyValuePair<Object, double>>();
         static readonly List<Component> deferred = new List<Component>();
         static int deferDepth;
         static float fixedAccumulator;
         internal static bool buildingPrefab;
         internal static event Action SceneLoaded;
 
-        class Invocation { public MonoBehaviour target; public string method; public float at, repeat; }
+        class Invocation { public MonoBehaviour target; public string method; public double at; public float repeat; }
 
         // ---------------------------------------------------------------- host calls
 
@@ -319,9 +319,9 @@ namespace UnityEngine
                 if (nested != null) { co.stack.Push(nested); continue; }
                 co.waitingOn = y;
                 var ws = y as WaitForSeconds;
-                if (ws != null) co.resumeAt = Time.time + ws.seconds;
+                if (ws != null) co.resumeAt = Time.timeExact + ws.seconds;
                 var wr = y as WaitForSecondsRealtime;
-                if (wr != null) co.resumeAt = Time.realtimeSinceStartup + wr.seconds;
+                if (wr != null) co.resumeAt = Time.realtimeExact + wr.seconds;
                 return;
             }
             coroutines.Remove(co);
@@ -332,8 +332,8 @@ namespace UnityEngine
             object w = co.waitingOn;
             if (w is WaitForFixedUpdate || w is WaitForEndOfFrame) return false;
             if (co.frame >= Time.frameCount) return false;
-            if (w is WaitForSeconds) return Time.time >= co.resumeAt - 1e-5f;
-            if (w is WaitForSecondsRealtime) return Time.realtimeSinceStartup >= co.resumeAt - 1e-5f;
+            if (w is WaitForSeconds) return Time.timeExact >= co.resumeAt - 1e-6;
+            if (w is WaitForSecondsRealtime) return Time.realtimeExact >= co.resumeAt - 1e-6;
             var other = w as Coroutine;
             if (other != null) return other.done;
             var op = w as AsyncOperation;
@@ -354,7 +354,7 @@ namespace UnityEngine
 
         internal static void Invoke(MonoBehaviour mb, string method, float delay, float repeat)
         {
-            invocations.Add(new Invocation { target = mb, method = method, at = Time.time + delay, repeat = repeat });
+            invocations.Add(new Invocation { target = mb, method = method, at = Time.timeExact + delay, repeat = repeat });
         }
         internal static void CancelInvoke(MonoBehaviour mb, string method)
         {
@@ -369,7 +369,7 @@ namespace UnityEngine
             foreach (Invocation inv in invocations.ToArray())
             {
                 if (inv.target.destroyed) { invocations.Remove(inv); continue; }
-                if (Time.time < inv.at - 1e-5f) continue;
+                if (Time.timeExact < inv.at - 1e-6) continue;
                 if (inv.repeat > 0f) inv.at += inv.repeat; else invocations.Remove(inv);
                 Call(inv.target, inv.method, null, false);
             }
@@ -379,14 +379,14 @@ namespace UnityEngine
 
         internal static void ScheduleDestroy(Object obj, float delay)
         {
-            destroys.Add(new KeyValuePair<Object, float>(obj, Time.time + delay));
+            destroys.Add(new KeyValuePair<Object, double>(obj, Time.timeExact + delay));
         }
 
         static void RunDestroys()
         {
             foreach (var d in destroys.ToArray())
             {
-                if (Time.time < d.Value - 1e-5f) continue;
+                if (Time.timeExact < d.Value - 1e-6) continue;
                 destroys.Remove(d);
                 if (d.Key) DestroyNow(d.Key);
             }

@@ -10,9 +10,12 @@ namespace UnityEngine
         internal static bool inFixedStep;
         internal static float timeSinceLevelLoadStart;
 
-        public static float time { get; private set; }
+        // The clocks run in double so that waits end on the same frame however long the game has run.
+        internal static double timeExact, realtimeExact;
+
+        public static float time { get { return (float)timeExact; } }
         public static float unscaledTime { get { return realtimeSinceStartup; } }
-        public static float realtimeSinceStartup { get; private set; }
+        public static float realtimeSinceStartup { get { return (float)realtimeExact; } }
         public static float unscaledDeltaTime { get; private set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float fixedTime { get; internal set; }
@@ -29,9 +32,9 @@ namespace UnityEngine
         {
             frameCount++;
             unscaledDeltaTime = unscaled;
-            realtimeSinceStartup += unscaled;
+            realtimeExact += unscaled;
             frameDelta = unscaled * scale;
-            time += frameDelta;
+            timeExact += (double)unscaled * scale;
         }
     }
 
