@@ -785,9 +785,10 @@ public class PlayerMovement : MonoBehaviour
 	}
     private void groundDetect(){  
     	if(zInput.isAI){return;}
-      // A 0.5-radius sphere just above the feet. isFallingTrig makes the fall crossfade fire once
-      // per airborne spell.
-      if(Physics.CheckSphere(animatorObj.position + 0.1f*Vector3.up, 0.5f, lm.value, QueryTriggerInteraction.Ignore)){
+      // A 0.5-radius sphere just above the feet, against the world without players and zombies
+      // (the player's own CharacterController is always inside it). isFallingTrig makes the fall
+      // crossfade fire once per airborne spell.
+      if(Physics.CheckSphere(animatorObj.position + 0.1f*Vector3.up, 0.5f, lmAnticlip.value, QueryTriggerInteraction.Ignore)){
       	anim.SetBool("IsFalling", false);
       	isFallingTrig = false;
       }else{
