@@ -23,7 +23,8 @@ namespace Example
             // One zone per sector; only the saved locationNum stays on.
             var level = Make.Obj("LevelManager", null, typeof(LevelManager)).GetComponent<LevelManager>();
             level.theSun = sun.GetComponent<Light>();
-            level.isNight = false;
+            // map3 is the night map: the flashlights and night lamps are lit there.
+            level.isNight = mapName == "map3";
             level.zones = new Transform[3];
             for (int i = 0; i < 3; i++)
                 level.zones[i] = Make.Obj("Zone" + i, level.transform, new Vector3(20f * (i - 1), 0f, 10f)).transform;
