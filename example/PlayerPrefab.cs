@@ -81,6 +81,16 @@ namespace Example
             hullBox.center = new Vector3(0f, 1f, 0.5f);
             hullBox.size = new Vector3(0.8f, 1.6f, 0.6f);
 
+            // The kicking leg: the foot's trigger hits the zombie part it enters, from the hips
+            // (ZKickHandler takes the bone three up as the source).
+            Transform hips = Make.Obj("Hips", body, new Vector3(0f, 1f, 0f)).transform;
+            Transform upLeg = Make.Obj("RightUpLeg", hips, new Vector3(0.12f, -0.05f, 0f)).transform;
+            Transform leg = Make.Obj("RightLeg", upLeg, new Vector3(0f, -0.45f, 0f)).transform;
+            GameObject foot = Make.Obj("RightFoot", leg, new Vector3(0f, -0.4f, 0.1f), typeof(SphereCollider), typeof(ZKickHandler));
+            foot.layer = LayerMask.NameToLayer("Ignore Raycast");
+            foot.GetComponent<SphereCollider>().isTrigger = true;
+            foot.GetComponent<SphereCollider>().radius = 0.12f;
+
             pm.animatorObj = body;
             pm.fpsCam = Make.Obj("FpsCam", body, new Vector3(0f, 1.7f, 0.15f)).transform;
             pm.fpsCamAiming = Make.Obj("FpsCamAiming", body, new Vector3(0.1f, 1.6f, 0.3f)).transform;

@@ -81,6 +81,9 @@ namespace Example
             agent.stoppingDistance = 1.2f;
             zm.animator = animator;
             zm.navAgent = agent;
+            // Set on fire, the zombie burns for 6 s; at the end of that state animatorFireEnd stops the animator.
+            animator.AddTransition("FireAttack", "FireDeath", 6f);
+            animator.AddStateBehaviour("FireDeath", new animatorFireEnd());
             zm.animVariants = new AnimatorOverrideController[3];
             for (int i = 0; i < 3; i++) zm.animVariants[i] = new AnimatorOverrideController { name = name + "_anim" + i };
             ai.ragdoll_root = body;

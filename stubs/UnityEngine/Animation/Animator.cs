@@ -1,7 +1,8 @@
 // Stand-in for Unity's Animator and its companions (AnimatorStateInfo, controllers,
 // StateMachineBehaviour, AvatarIKGoal): parameters, per-layer current state set by Play/CrossFade
-// with a notional 1 s length, layer weights, IK targets, state behaviours and OnAnimatorIK.
-// The host names layers through layerNames and attaches behaviours with AddStateBehaviour.
+// with a notional 1 s length (or the host's), layer weights, IK targets, state behaviours and
+// OnAnimatorIK. The host names layers through layerNames, attaches behaviours with
+// AddStateBehaviour and lets a trigger lead into a state of its own length with AddTransition.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -23,19 +24,20 @@ namespace UnityEngine
     public struct AnimatorStateInfo
     {
         int fullPath, shortName;
-        float time;
+        float time, len;
 
-        internal AnimatorStateInfo(string layerName, string stateName, float time)
+        internal AnimatorStateInfo(string layerName, string stateName, float time, float length)
         {
             fullPath = Animator.StringToHash(layerName + "." + stateName);
             shortName = Animator.StringToHash(stateName);
             this.time = time;
+            len = length;
         }
 
         public int fullPathHash { get { return fullPath; } }
         public int shortNameHash { get { return shortName; } }
-        public float length { get { return Animator.StateLength; } }
-        public float normalizedTime { get { return time / Animator.StateLength; } }
+        public float length { get { return len; } }
+        public float normalizedTime { get { return time / len; } }
         public bool IsName(string name)
         {
             int h = Animator.StringToHash(name);
@@ -54,6 +56,8 @@ namespace UnityEngine
         // Host: the controller's layer names, in order (GetLayerIndex looks them up).
         public string[] layerNames = { "Base Layer" };
         List<KeyValuePair<string, StateMachineBehaviour>> stateBehaviours = new List<KeyValuePair<string, StateMachineBehaviour>>();
+        Dictionary<string, string> transitions = new Dictionary<string, string>();
+        Dictionary<string, float> stateLengths = new Dictionary<string, float>();
 
         [NonSerialized] readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
         [NonSerialized] readonly Dictionary<string, float> floats = new Dictionary<string, float>();
@@ -72,6 +76,14 @@ namespace UnityEngine
             stateBehaviours.Add(new KeyValuePair<string, StateMachineBehaviour>(state, b));
         }
 
+        // Host: setting the trigger moves the base layer into the state (a transition from Any State,
+        // which uses the trigger up); the state's clip lasts length seconds.
+        public void AddTransition(string trigger, string state, float length)
+        {
+            transitions[trigger] = state;
+            stateLengths[state] = length;
+        }
+
         public static int StringToHash(string name)
         {
             uint crc = 0xFFFFFFFFu;
@@ -85,7 +97,12 @@ namespace UnityEngine
 
         public void SetBool(string name, bool value) { bools[name] = value; }
         public bool GetBool(string name) { bool v; return bools.TryGetValue(name, out v) && v; }
-        public void SetTrigger(string name) { bools[name] = true; }
+        public void SetTrigger(string name)
+        {
+            string state;
+            if (isActiveAndEnabled && transitions.TryGetValue(name, out state)) Enter(0, state, 0f);
+            else bools[name] = true;
+        }
         public void ResetTrigger(string name) { bools[name] = false; }
         public void SetFloat(string name, float value) { floats[name] = value; }
         // Damped form: the value is set at once.
@@ -115,7 +132,7 @@ namespace UnityEngine
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
             LayerState ls = Layer(layerIndex);
-            return new AnimatorStateInfo(LayerName(layerIndex), ls.state, ls.time);
+            return new AnimatorStateInfo(LayerName(layerIndex), ls.state, ls.time, Length(ls.state));
         }
 
         // The body's centre: with no avatar, the mean position of the animated hierarchy.
@@ -140,6 +157,8 @@ namespace UnityEngine
         public float GetIKRotationWeight(AvatarIKGoal goal) { return ikRotationWeights[(int)goal]; }
         public void SetLookAtPosition(Vector3 lookAtPosition) { this.lookAtPosition = lookAtPosition; }
 
+        float Length(string state) { float l; return stateLengths.TryGetValue(state, out l) ? l : StateLength; }
+
         string LayerName(int layer) { return layer >= 0 && layer < layerNames.Length ? layerNames[layer] : "Layer " + layer; }
 
         LayerState Layer(int layer)
@@ -156,7 +175,7 @@ namespace UnityEngine
             LayerState ls = Layer(layer);
             if (ls.state != "") Notify(layer, (b, info) => b.OnStateExit(this, info, layer));
             ls.state = stateName;
-            ls.time = normalizedTime * StateLength;
+            ls.time = normalizedTime * Length(stateName);
             Notify(layer, (b, info) => b.OnStateEnter(this, info, layer));
         }
 
