@@ -41,13 +41,21 @@ public class ZombieTests : GameTest
         z.BulletImpact(p + 5f * Vector3.back, p, z.bodies[part].gameObject, weapon, Vector3.back);
     }
 
-    // A level without the scene's spawners, so the test's own zombies are all there is.
-    void QuietLevel(int seed, string map = "map1", int sector = 0)
+    // A level without the scene's spawners (and so without a frag goal that would end it), so the
+    // test's own zombies are all there is.
+    void QuietLevel(int seed, string map = "map1", int sector = 0, bool online = false)
     {
         UnityEngine.Random.InitState(seed);
-        StartLevel(map, sector, 1.2f);
+        if (online)
+        {
+            PlayerPrefs.SetInt("tutorPassed", 1);
+            StartMenu();
+            Do("send MainMenu OpenLevelsContainer True", "send LevelChoose SelectMap 0", "send map1 StartLocation 0", "wait 1.2");
+        }
+        else StartLevel(map, sector, 1.2f);
         for (int i = 0; i < 3; i++) UnityEngine.Object.Destroy(GameObject.Find("ZSpawner" + i));
         Wait(0.1f);
+        ZSpawner.zombiesGoal = 0;
         Assert.Empty(Zombies());
         Assert.NotNull(GameObject.Find(Player));
     }
@@ -183,5 +191,308 @@ public class ZombieTests : GameTest
             heights[(int)Math.Round(360f - dial) % 360] = radar.marker.localPosition.y;
         }
         return heights;
+    }
+
+    // ---------------------------------------------------------------- rules the jobs rest on
+
+    [Fact]
+    public void TorsoPartsLoseTheWeaponsGainAndTheLowerTorsoKillsLater()
+    {
+        QuietLevel(7);
+        ZombieManager up = Spawn(PlayerPos + new Vector3(-4f, 0f, -15f)), hips = Spawn(PlayerPos + new Vector3(0f, 0f, -15f)), low = Spawn(PlayerPos + new Vector3(4f, 0f, -15f));
+        for (int i = 0; i < 4; i++) Shoot(up, 9, 556);
+        Assert.Equal(1f, up.health_upBody);
+        Assert.False(up.isDead);
+        Shoot(up, 9, 556);
+        Assert.True(up.isDead);
+        Shoot(hips, 11, 38);
+        Assert.False(hips.isDead);
+        Shoot(hips, 11, 38);
+        Assert.True(hips.isDead);
+        Assert.Equal(1, PlayerPrefs.GetInt("frags_556"));
+        Assert.Equal(1, PlayerPrefs.GetInt("frags_pistols"));
+        for (int i = 0; i < 5; i++) Shoot(low, 10, 556);
+        Assert.True(low.liver[4].gameObject.activeSelf);
+        Assert.Same(low.transform, low.liver[4].parent);
+        Wait(4.9f);
+        Assert.False(low.isDead);
+        Wait(5.2f);
+        Assert.True(low.isDead);
+        Assert.Equal(3, PlayerPrefs.GetInt("frags"));
+    }
+
+    [Fact]
+    public void HeadShotsKillSevenInTenWithTheRifleAndAlwaysAboveAndLimbsComeOff()
+    {
+        QuietLevel(8);
+        ZombieManager[] zs = Enumerable.Range(0, 10).Select(i => Spawn(PlayerPos + new Vector3(2f * i - 9f, 0f, -15f))).ToArray();
+        foreach (ZombieManager z in zs) Shoot(z, 0, 556);
+        Wait(1.6f);
+        int killed = zs.Count(z => z.isDead);
+        Assert.InRange(killed, 4, 9);
+        Assert.Equal(killed, PlayerPrefs.GetInt("headshots"));
+        foreach (ZombieManager z in zs.Where(z => !z.isDead)) Shoot(z, 0, 440);
+        Wait(1.6f);
+        Assert.All(zs, z => Assert.True(z.isDead));
+        Assert.Equal(10, PlayerPrefs.GetInt("headshots"));
+        Assert.Equal(10, HUDProcessing.i_frags_zombies);
+
+        ZombieManager limbs = Spawn(PlayerPos + new Vector3(0f, 0f, -25f));
+        Shoot(limbs, 1, 556);
+        Assert.True(limbs.LeftPalm_Phys.gameObject.activeSelf);
+        Shoot(limbs, 4, 556);
+        Assert.True(limbs.RightElbow_Phys.gameObject.activeSelf);
+        Shoot(limbs, 5, 556);
+        Assert.False(limbs.bodySkins[15].gameObject.activeSelf);
+        Assert.True(limbs.bodySkins[19].gameObject.activeSelf);
+        Assert.False(limbs.LeftDownLeg_Phys.gameObject.activeSelf);
+        for (int i = 0; i < 4; i++) Shoot(limbs, 5, 556);
+        Assert.True(limbs.LeftDownLeg_Phys.gameObject.activeSelf);
+        Assert.True(limbs.animator.GetBool("crowing"));
+        Assert.False(limbs.isDead);
+    }
+
+    [Fact]
+    public void SniperTorsoHitBlowsTheBodyApartAndThePassesOnWithinFifty()
+    {
+        QuietLevel(9);
+        Vector3 o = PlayerPos + new Vector3(20f, 0f, -10f);
+        ZombieManager a = Spawn(o), b = Spawn(o + 30f * Vector3.back), c = Spawn(o + 85f * Vector3.back);
+        Vector3 p = a.bodies[9].position;
+        a.BulletImpact(p + 5f * Vector3.forward, p, a.bodies[9].gameObject, 50, Vector3.forward);
+        Assert.True(a.isDead);
+        Wait(0.1f);
+        Assert.True(a.LeftElbow_Phys.gameObject.activeSelf);
+        Assert.True(a.RightDownLeg_Phys.gameObject.activeSelf);
+        Assert.False(b.isDead);
+        Wait(0.5f);
+        Assert.True(b.isDead);
+        Assert.False(c.isDead);
+        Assert.Equal(2, PlayerPrefs.GetInt("frags_sniper"));
+    }
+
+    [Fact]
+    public void BurningZombiesNeverAttackAndDieInFiveToSevenSeconds()
+    {
+        QuietLevel(10);
+        ZombieManager near = Spawn(PlayerPos + new Vector3(0f, 0f, 1.5f), 180f);
+        ZombieManager[] zs = new[] { near }.Concat(Enumerable.Range(0, 5).Select(i => Spawn(PlayerPos + new Vector3(3f * i - 6f, 0f, -20f)))).ToArray();
+        foreach (ZombieManager z in zs) z.SendMessage("MSG_AttackedByFire");
+        Wait(4.9f);
+        Assert.True((near.animator.transform.position - PlayerPos).magnitude < 1.7f);
+        Assert.False(near.animator.GetBool("Attack"));
+        Assert.All(zs, z => Assert.False(z.isDead));
+        Wait(2.2f);
+        Assert.All(zs, z => Assert.True(z.isDead));
+        Assert.Equal(6, PlayerPrefs.GetInt("frags"));
+    }
+
+    [Fact]
+    public void GrenadeAirstrikeAndRedeemerBlastsKill()
+    {
+        QuietLevel(11);
+        ZombieManager[] zs = Enumerable.Range(0, 4).Select(i => Spawn(PlayerPos + new Vector3(3f * i, 0f, -15f))).ToArray();
+        zs[0].SendMessage("GrenadeExplosion", zs[0].bodies[10].position + 2f * Vector3.forward);
+        Assert.True(zs[0].isDead);
+        Assert.Equal(1, PlayerPrefs.GetInt("frags_grenade"));
+        zs[1].AirstrikeExplosion(zs[1].bodies[10].position + 2f * Vector3.forward);
+        Assert.True(zs[1].isDead);
+        ZombieManager.redeemed = true;
+        Wait(0.1f);
+        ZombieManager.redeemed = false;
+        Assert.All(zs, z => Assert.True(z.isDead));
+        Assert.Equal(4, HUDProcessing.i_frags_zombies);
+    }
+
+    [Fact]
+    public void DeathCountsOnceAndDropsAmmoOnlyWhenDue()
+    {
+        QuietLevel(12);
+        ZombieManager z = Spawn(PlayerPos + new Vector3(0f, 0f, -15f)), y = Spawn(PlayerPos + new Vector3(4f, 0f, -15f));
+        GunShootingBase.lutPossibility = 1f;
+        Shoot(z, 9, 440);
+        Assert.Equal(Time.realtimeSinceStartup, GunShootingBase.lastLutTime);
+        z.RPC_SetDead();
+        GunShootingBase.lutPossibility = 0.9f;
+        Shoot(y, 9, 440);
+        Assert.Equal(2, HUDProcessing.i_frags_zombies);
+        Assert.Equal(2, PlayerPrefs.GetInt("frags"));
+        Assert.Equal(2, PlayerPrefs.GetInt("frags_127"));
+        Assert.Single(UnityEngine.Object.FindObjectsOfType<Rigidbody>(), r => r.name == "AmmoLut(Clone)");
+    }
+
+    [Fact]
+    public void OwnerPicksTheLookAndTheStreamReadsBackInWritingOrder()
+    {
+        QuietLevel(13);
+        ZombieManager a = Spawn(PlayerPos + new Vector3(0f, 0f, -15f)), b = Spawn(PlayerPos + new Vector3(4f, 0f, -15f));
+        Assert.Contains(a.animator.runtimeAnimatorController, a.animVariants);
+        a.animator.speed = 0.93f;
+        a.animator.SetFloat("Speed", 0.5f);
+        a.animator.SetBool("IsAware", true);
+        a.animator.SetBool("Sprint", true);
+        var write = new PhotonStream(true, null);
+        a.OnPhotonSerializeView(write, default(PhotonMessageInfo));
+        object[] data = write.ToArray();
+        Assert.Equal(new object[] { a.animator.transform.position, a.animator.transform.rotation, 0.93f, 0.5f, true, true, false }, data);
+        b.animator.SetBool("Attack", true);
+        b.OnPhotonSerializeView(new PhotonStream(false, data), default(PhotonMessageInfo));
+        Assert.Equal(0.93f, b.animator.speed);
+        Assert.Equal(0.5f, b.animator.GetFloat("Speed"));
+        Assert.True(b.animator.GetBool("IsAware") && b.animator.GetBool("Sprint"));
+        Assert.False(b.animator.GetBool("Attack"));
+    }
+
+    [Fact]
+    public void FarZombiesFollowOnlySightOrALaterShotAndStopNearIt()
+    {
+        QuietLevel(14);
+        Vector3 p = PlayerPos;
+        ZombieManager sees = Spawn(p + new Vector3(0f, 0f, -70f)), away = Spawn(p + new Vector3(10f, 0f, -70f), 180f), far = Spawn(p + new Vector3(-10f, 0f, -105f));
+        Wait(4f);
+        Assert.Equal(p, sees.navAgent.destination);
+        Assert.Equal(0f, away.animator.GetFloat("Speed"));
+        Assert.Equal(0f, far.animator.GetFloat("Speed"));
+        UnityEngine.Object.Destroy(sees.gameObject);
+        Do("send " + Player + " PrimaryFire True", "wait 0.2", "send " + Player + " PrimaryFire False", "wait 0.6");
+        Vector3 shot = ZombiePlayMakerAction.lastShootPlace;
+        Assert.Equal(shot, away.navAgent.destination);
+        Assert.Equal(shot, far.navAgent.destination);
+        Assert.Equal(1f, far.animator.GetFloat("Speed"));
+        UnityEngine.Object.Destroy(away.gameObject);
+        ZombiePlayMakerAction.lastShootPlace = far.animator.transform.position + new Vector3(0f, 0f, -6f);
+        ZombiePlayMakerAction.lastShootTime = Time.realtimeSinceStartup;
+        Until(() => far.animator.GetFloat("Speed") == 0f, 5f);
+        Assert.InRange((ZombiePlayMakerAction.lastShootPlace - far.animator.transform.position).magnitude, 1.2f, 4f);
+    }
+
+    [Fact]
+    public void FastZombiesSprintAttackAndLetGoAndFearSendsThemOff()
+    {
+        QuietLevel(15);
+        Vector3 p = PlayerPos;
+        ZombieManager fast = Spawn(p + new Vector3(0f, 0f, -20f));
+        fast.isFastZombie = true;
+        Wait(4f);
+        Assert.True(fast.animator.GetBool("Sprint"));
+        Until(() => fast.animator.GetBool("Attack"), 15f);
+        Assert.False(fast.animator.GetBool("Sprint"));
+        Put(fast, p + new Vector3(0f, 0f, -2.5f), 0f);
+        Wait(0.6f);
+        Assert.False(fast.animator.GetBool("Attack"));
+        ZombiePlayMakerAction.isFear = true;
+        Wait(2f);
+        ZombiePlayMakerAction.isFear = false;
+        Assert.True((fast.navAgent.destination - p).magnitude > 5f);
+        Assert.True((fast.animator.transform.position - p).magnitude > 3f);
+    }
+
+    [Fact]
+    public void KickHitsOncePerContactAndASprintingPlayerKnocksZombiesBack()
+    {
+        QuietLevel(16);
+        Vector3 foot = GameObject.Find("RightFoot").transform.position;
+        ZombieManager z = Spawn(foot + new Vector3(0.12f, -0.1f, 0.15f));
+        Wait(0.5f);
+        Assert.Equal(99f, z.health);
+        Put(z, foot + new Vector3(3f, -0.1f, 0f), 0f);
+        Wait(0.1f);
+        Put(z, foot + new Vector3(0.12f, -0.1f, 0.15f), 0f);
+        Wait(0.1f);
+        Assert.Equal(98f, z.health);
+        Assert.False(z.animator.GetCurrentAnimatorStateInfo(0).IsName("HitFrontal"));
+        GameObject.Find(Player).GetComponent<ZPlayerInput>().updateButton("Sprint", true);
+        Wait(0.1f);
+        Assert.True(z.animator.GetCurrentAnimatorStateInfo(0).IsName("HitFrontal"));
+    }
+
+    static ZSpawner Spawner(Vector3 at, Action<ZSpawner> set)
+    {
+        var go = new GameObject("TestSpawner");
+        go.transform.position = at;
+        ZSpawner s = go.AddComponent<ZSpawner>();
+        s.zombies = Example.LevelScene.ZombieNames.Select(n => ((GameObject)Resources.Load(n)).transform).ToArray();
+        s.periodOfSpawn = 0f;
+        set(s);
+        return s;
+    }
+
+    [Fact]
+    public void SpawnerKeepsToItsReachPaceTypesAndTheSceneLimits()
+    {
+        QuietLevel(17);
+        Vector3 p = PlayerPos;
+        Spawner(p + new Vector3(0f, 0f, 8f), s => s.spawnLimit = 0);
+        Spawner(p + new Vector3(60f, 0f, 8f), s => s.spawnLimit = 0);
+        ZSpawner.zombiesTotalOnScene = 10;
+        Wait(2f);
+        Assert.Empty(Zombies());
+        ZSpawner.zombiesTotalOnScene = 0;
+        var born = new System.Collections.Generic.List<ZombieManager>();
+        var at = new System.Collections.Generic.List<float>();
+        for (int i = 0; i < 480; i++)
+        {
+            foreach (ZombieManager z in Zombies().Except(born)) { born.Add(z); at.Add(Time.time); }
+            foreach (ZombieManager z in born) z.navAgent.Warp(p + new Vector3(0f, 0f, 20f));
+            Engine.Step();
+        }
+        Assert.Equal(4, born.Count);
+        Assert.All(born, z => Assert.Equal(p + new Vector3(0f, 0f, 8f), z.transform.position));
+        for (int i = 1; i < 4; i++)
+        {
+            Assert.True(at[i] - at[i - 1] > 1f);
+            Assert.NotEqual(born[i].name, born[i - 1].name);
+        }
+    }
+
+    [Fact]
+    public void SpawnerOptionsAndOnlyTheMasterSpawns()
+    {
+        QuietLevel(18, "map3", 1);
+        Vector3 p = PlayerPos;
+        var barrier = new GameObject("TestBarrier").AddComponent<ZSpawnerBarrier>();
+        barrier.spawnersTotalEmpty = 2;
+        ZSpawner once = Spawner(p + new Vector3(0f, 0f, 8f), s => { s.spawnOnce = true; s.overrideHealth = true; });
+        Spawner(p + new Vector3(-8f, 0f, 8f), s => { s.SideScroller = true; s.spawnLimit = 1; s.barrier = barrier; });
+        ZSpawner late = Spawner(p + new Vector3(60f, 0f, 8f), s => { s.SideScroller = true; s.spawnLimit = 1; s.barrier = barrier; });
+        Spawner(p + new Vector3(0f, 0f, -8f), s => s.spawnHumanBot = true);
+        Wait(1.5f);
+        Assert.Single(UnityEngine.Object.FindObjectsOfType<ZPlayerInput>(), i => i.isAI);
+        ZombieManager z = Zombies().Single(c => c.transform.position == once.transform.position);
+        Assert.Equal(new[] { 50f, 20f, 10f }, new[] { z.health_Body, z.health_upBody, z.health_hips });
+        Assert.True(z.isFastZombie);
+        Assert.True(barrier.gameObject.activeSelf);
+        late.alwaysVisible = true;
+        z.navAgent.Warp(p + new Vector3(0f, 0f, 20f));
+        Wait(2f);
+        Assert.False(barrier.gameObject.activeSelf);
+        Assert.True(once == null);
+        Assert.Equal(3, Zombies().Length);
+        PhotonNetwork.offlineMode = false;
+        Spawner(p, s => s.alwaysVisible = true);
+        Wait(1.5f);
+        Assert.Contains("Not master, no zombie spawning", Log);
+        Assert.Equal(3, Zombies().Length);
+    }
+
+    [Fact]
+    public void KickedZombieRagdollsAndStaysWhileOnlineDeadOneSinksAway()
+    {
+        QuietLevel(19, online: true);
+        ZombieManager kicked = Spawn(PlayerPos + new Vector3(-3f, 0f, -20f)), dead = Spawn(PlayerPos + new Vector3(3f, 0f, -20f));
+        int count = ZSpawner.zombiesTotalOnScene;
+        Wait(1.5f);
+        kicked.GetComponentInChildren<RagdollControl_Lite>().kicked = true;
+        Shoot(dead, 0, 440);
+        Wait(1.6f);
+        Assert.False(kicked.animator.enabled);
+        Assert.False(kicked.bodies[11].isKinematic);
+        Assert.False(kicked.isDead);
+        Until(() => dead.transform.position.y < -0.5f, 20f);
+        Assert.True(dead != null);
+        Until(() => dead == null, 5f);
+        Assert.True(dead == null);
+        Assert.Equal(count - 1, ZSpawner.zombiesTotalOnScene);
+        Assert.True(kicked != null);
     }
 }

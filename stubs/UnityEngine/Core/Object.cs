@@ -132,12 +132,23 @@ namespace UnityEngine
                 {
                     if (f.IsNotSerialized || f.IsInitOnly) continue;
                     if (!engineType && !f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
+                    // A script's Dictionary (or other System type Unity does not serialize) keeps its
+                    // initializer's fresh value in the clone instead of the original's contents.
+                    if (!engineType && !Serialized(f.FieldType)) continue;
                     list.Add(f);
                 }
             }
             fields = list.ToArray();
             fieldCache[type] = fields;
             return fields;
+        }
+
+        static bool Serialized(Type t)
+        {
+            if (t.IsPrimitive || t.IsEnum || t == typeof(string)) return true;
+            if (t.IsArray) return Serialized(t.GetElementType());
+            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Serialized(t.GetGenericArguments()[0]);
+            return t.Namespace == null || !t.Namespace.StartsWith("System");
         }
 
         internal static void CopyFields(object from, object to, Dictionary<Object, Object> map)
