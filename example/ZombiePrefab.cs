@@ -81,7 +81,8 @@ namespace Example
             agent.stoppingDistance = 1.2f;
             zm.animator = animator;
             zm.navAgent = agent;
-            // Set on fire, the zombie burns for 6 s; at the end of that state animatorFireEnd stops the animator.
+            // Set on fire, the zombie burns in a 6 s state; at its end animatorFireEnd stops the
+            // animator, which ends DeathByFireWait when no burst came first.
             animator.AddTransition("FireAttack", "FireDeath", 6f);
             animator.AddStateBehaviour("FireDeath", new animatorFireEnd());
             zm.animVariants = new AnimatorOverrideController[3];

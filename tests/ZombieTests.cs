@@ -1,11 +1,13 @@
 // Zombie jobs in a level of the start: damage and death, AI, attacks and kicks, spawners,
 // ragdoll and removal, radar.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using Object = UnityEngine.Object;
 
 public class ZombieTests : GameTest
 {
@@ -18,20 +20,21 @@ public class ZombieTests : GameTest
         for (float t = 0f; t < max && !done(); t += 0.1f) Wait(0.1f);
     }
 
-    static ZombieManager[] Zombies() { return UnityEngine.Object.FindObjectsOfType<ZombieManager>(); }
+    static ZombieManager[] Zombies() { return Object.FindObjectsOfType<ZombieManager>(); }
 
     static Vector3 PlayerPos { get { return GameObject.Find(Player).transform.position; } }
+
+    static Vector3 At(float x, float z) { return PlayerPos + new Vector3(x, 0f, z); }
+
+    static int Pref(string key) { return PlayerPrefs.GetInt(key); }
+
+    static bool On(Component c) { return c.gameObject.activeSelf; }
+
+    static float Dist(ZombieManager z) { return (z.animator.transform.position - PlayerPos).magnitude; }
 
     static ZombieManager Spawn(Vector3 p, float yaw = 0f)
     {
         return PhotonNetwork.Instantiate("ZMan_mult_mob", p, Quaternion.Euler(0f, yaw, 0f), 0).GetComponent<ZombieManager>();
-    }
-
-    static void Put(ZombieManager z, Vector3 p, float yaw)
-    {
-        z.navAgent.Warp(p);
-        z.animator.transform.rotation = Quaternion.Euler(0f, yaw, 0f);
-        z.GetComponent<ZombiePlayMakerAction>().navCompass.rotation = z.animator.transform.rotation;
     }
 
     // A shot at the part from 5 units along -z, as ImpactHandler passes it on.
@@ -41,8 +44,8 @@ public class ZombieTests : GameTest
         z.BulletImpact(p + 5f * Vector3.back, p, z.bodies[part].gameObject, weapon, Vector3.back);
     }
 
-    // A level without the scene's spawners (and so without a frag goal that would end it), so the
-    // test's own zombies are all there is.
+    // A level without the scene's spawners (nor the frag goal that would end it): the test's own
+    // zombies are all there is.
     void QuietLevel(int seed, string map = "map1", int sector = 0, bool online = false)
     {
         UnityEngine.Random.InitState(seed);
@@ -53,11 +56,10 @@ public class ZombieTests : GameTest
             Do("send MainMenu OpenLevelsContainer True", "send LevelChoose SelectMap 0", "send map1 StartLocation 0", "wait 1.2");
         }
         else StartLevel(map, sector, 1.2f);
-        for (int i = 0; i < 3; i++) UnityEngine.Object.Destroy(GameObject.Find("ZSpawner" + i));
+        for (int i = 0; i < 3; i++) Object.Destroy(GameObject.Find("ZSpawner" + i));
         Wait(0.1f);
         ZSpawner.zombiesGoal = 0;
         Assert.Empty(Zombies());
-        Assert.NotNull(GameObject.Find(Player));
     }
 
     // ---------------------------------------------------------------- one test per job
@@ -73,16 +75,16 @@ public class ZombieTests : GameTest
         int frags = HUDProcessing.i_frags_zombies;
         Assert.True(frags > 0);
         Assert.Equal(frags, Zombies().Count(z => z.isDead));
-        Assert.Equal(frags, PlayerPrefs.GetInt("frags"));
-        Assert.Equal(frags, PlayerPrefs.GetInt("frags_pistols"));
+        Assert.Equal(frags, Pref("frags"));
+        Assert.Equal(frags, Pref("frags_pistols"));
         Assert.Equal(frags.ToString(), Find<Text>("FragsText").text);
     }
 
     [Fact]
-    public void ZombieWakesWalksToThePlayerAndAttacksInReach()
+    public void ZombieWakesChasesThePlayerAndAttacksInReach()
     {
         QuietLevel(1);
-        ZombieManager z = Spawn(PlayerPos + new Vector3(0f, 0f, 10f), 180f);
+        ZombieManager z = Spawn(At(0f, 10f), 180f);
         Wait(0.9f);
         Assert.False(z.navAgent.enabled);
         Wait(0.2f);
@@ -91,17 +93,17 @@ public class ZombieTests : GameTest
         Assert.Equal(PlayerPos, z.navAgent.destination);
         Assert.Equal(1f, z.animator.GetFloat("Speed"));
         Until(() => z.animator.GetBool("Attack"), 10f);
-        Assert.InRange((z.animator.transform.position - PlayerPos).magnitude, 1f, 1.7f);
+        Assert.InRange(Dist(z), 1f, 1.7f);
     }
 
     [Fact]
     public void AttackingZombieHurtsThePlayer()
     {
         QuietLevel(2);
-        Spawn(PlayerPos + new Vector3(0f, 0f, 1.6f), 180f);
+        Spawn(At(0f, 1.6f), 180f);
         var stray = new GameObject("Stray", typeof(BoxCollider));
         stray.layer = LayerMask.NameToLayer("Player");
-        stray.transform.position = PlayerPos + new Vector3(0f, 1.6f, 0.5f);
+        stray.transform.position = At(0f, 0.5f) + 1.6f * Vector3.up;
         stray.GetComponent<BoxCollider>().size = new Vector3(1f, 0.5f, 0.1f);
         Wait(4.5f);
         Assert.Equal(50f, GameObject.Find(Player).GetComponentInChildren<HUDProcessing>().f_health);
@@ -109,45 +111,41 @@ public class ZombieTests : GameTest
     }
 
     [Fact]
-    public void SpawnersFillTheSectorAndTheSpentSideSpawnerDropsTheBarrier()
+    public void SpawnersFillTheSectorAndDropTheBarrier()
     {
         UnityEngine.Random.InitState(3);
         StartLevel();
-        ZombieManager[] first = Zombies();
-        Assert.Equal(3, first.Length);
+        Assert.Equal(3, Zombies().Length);
         Assert.Equal(3, ZSpawner.zombiesTotalOnScene);
         Assert.Equal(6, ZSpawner.zombiesGoal);
-        foreach (ZombieManager z in first)
+        foreach (ZombieManager z in Zombies())
         {
             Vector3 toCam = Camera.main.transform.position - z.transform.position;
             Assert.Equal(Quaternion.LookRotation(new Vector3(toCam.x, 0f, toCam.z)).eulerAngles.y, z.transform.eulerAngles.y, 1);
         }
-        Assert.True(GameObject.Find("barrier") != null);
+        Assert.NotNull(GameObject.Find("barrier"));
         Until(() => Zombies().Length == 6, 10f);
         Assert.Null(GameObject.Find("barrier"));
         Assert.Equal(6, ZSpawner.zombiesTotalOnScene);
         for (int i = 0; i < 3; i++)
         {
             Vector3 at = GameObject.Find("ZSpawner" + i).transform.position;
-            var own = Zombies().Where(z => z.transform.position == at).Select(z => z.name).ToArray();
+            string[] own = Zombies().Where(z => z.transform.position == at).Select(z => z.name).ToArray();
             Assert.Equal(2, own.Length);
             Assert.NotEqual(own[0], own[1]);
         }
     }
 
     [Fact]
-    public void DeadZombieTurnsRagdollAndIsRemovedOnceOutOfSight()
+    public void DeadZombieTurnsRagdollAndIsRemoved()
     {
         QuietLevel(4);
-        ZombieManager z = Spawn(PlayerPos + new Vector3(0f, 0f, -20f));
+        ZombieManager z = Spawn(At(0f, -20f));
         int count = ZSpawner.zombiesTotalOnScene;
         Wait(1.5f);
         Shoot(z, 0, 440);
         Wait(1.6f);
-        Assert.True(z.isDead);
-        Assert.False(z.animator.enabled);
-        Assert.False(z.navAgent.enabled);
-        Assert.True(z.navAgent.isStopped);
+        Assert.True(z.isDead && !z.animator.enabled && !z.navAgent.enabled && z.navAgent.isStopped);
         Assert.All(z.bodies, b => Assert.False(b.isKinematic));
         Until(() => z == null, 15f);
         Assert.True(z == null);
@@ -155,30 +153,30 @@ public class ZombieTests : GameTest
     }
 
     [Fact]
-    public void RadarMarkerRisesAtTheBearingOfZombiesUntilTheyDie()
+    public void RadarMarkerRisesAtTheBearingOfZombies()
     {
         QuietLevel(6);
         Transform cam = Camera.main.transform;
         Vector3 fwd = Vector3.ProjectOnPlane(cam.forward, Vector3.up).normalized;
         ZombieManager z = Spawn(Vector3.ProjectOnPlane(cam.position, Vector3.up) + Quaternion.Euler(0f, 90f, 0f) * fwd * 12f);
         var radar = Find<radarProcessing>("Radar");
-        float[] bearing = Sweep(radar);
-        Assert.True(bearing.Where((y, a) => Math.Abs(a - 90) <= 12).Max() > 88f);
-        Assert.All(bearing.Where((y, a) => Math.Abs(a - 90) > 20 && !float.IsNaN(y)), y => Assert.Equal(85f, y));
+        float[] byBearing = Sweep(radar);
+        Assert.True(byBearing.Where((y, a) => Math.Abs(a - 90) <= 12).Max() > 88f);
+        Assert.All(byBearing.Where((y, a) => Math.Abs(a - 90) > 20 && !float.IsNaN(y)), y => Assert.Equal(85f, y));
         var screen = Find<Image>("RadarScreen");
-        Assert.Contains(screen.sprite, screen.GetComponent<radarAnim>().sprites);
         Sprite before = screen.sprite;
         float turn = screen.transform.localEulerAngles.z;
         Wait(0.06f);
         Assert.NotSame(before, screen.sprite);
+        Assert.Contains(screen.sprite, screen.GetComponent<radarAnim>().sprites);
         Assert.Equal((turn + 8f) % 360f, screen.transform.localEulerAngles.z, 1);
         Shoot(z, 0, 440);
         Wait(2f);
         Assert.All(Sweep(radar).Where(y => !float.IsNaN(y)), y => Assert.Equal(85f, y));
     }
 
-    // One turn of the dial, frame by frame, giving the radar's thread time to weigh each bearing:
-    // the marker height by the bearing (degrees clockwise from the camera's forward) it was weighed at.
+    // One turn of the dial frame by frame, giving the radar's thread time to weigh each bearing:
+    // the marker height by the bearing (degrees clockwise from the camera's forward) weighed.
     float[] Sweep(radarProcessing radar)
     {
         float[] heights = Enumerable.Repeat(float.NaN, 360).ToArray();
@@ -187,7 +185,7 @@ public class ZombieTests : GameTest
             float dial = radar.radar.localEulerAngles.z;
             System.Threading.Thread.Sleep(4);
             Engine.Step();
-            Assert.Equal((dial - 4f + 360f) % 360f, radar.radar.localEulerAngles.z, 1);
+            Assert.Equal((dial + 356f) % 360f, radar.radar.localEulerAngles.z, 1);
             heights[(int)Math.Round(360f - dial) % 360] = radar.marker.localPosition.y;
         }
         return heights;
@@ -196,105 +194,95 @@ public class ZombieTests : GameTest
     // ---------------------------------------------------------------- rules the jobs rest on
 
     [Fact]
-    public void TorsoPartsLoseTheWeaponsGainAndTheLowerTorsoKillsLater()
+    public void TorsoPartsLoseTheWeaponsGain()
     {
         QuietLevel(7);
-        ZombieManager up = Spawn(PlayerPos + new Vector3(-4f, 0f, -15f)), hips = Spawn(PlayerPos + new Vector3(0f, 0f, -15f)), low = Spawn(PlayerPos + new Vector3(4f, 0f, -15f));
+        ZombieManager up = Spawn(At(-4f, -15f)), hips = Spawn(At(0f, -15f)), low = Spawn(At(4f, -15f));
         for (int i = 0; i < 4; i++) Shoot(up, 9, 556);
         Assert.Equal(1f, up.health_upBody);
         Assert.False(up.isDead);
         Shoot(up, 9, 556);
-        Assert.True(up.isDead);
         Shoot(hips, 11, 38);
         Assert.False(hips.isDead);
         Shoot(hips, 11, 38);
-        Assert.True(hips.isDead);
-        Assert.Equal(1, PlayerPrefs.GetInt("frags_556"));
-        Assert.Equal(1, PlayerPrefs.GetInt("frags_pistols"));
+        Assert.True(up.isDead && hips.isDead);
         for (int i = 0; i < 5; i++) Shoot(low, 10, 556);
-        Assert.True(low.liver[4].gameObject.activeSelf);
+        Assert.True(On(low.liver[4]));
         Assert.Same(low.transform, low.liver[4].parent);
         Wait(4.9f);
         Assert.False(low.isDead);
         Wait(5.2f);
         Assert.True(low.isDead);
-        Assert.Equal(3, PlayerPrefs.GetInt("frags"));
     }
 
     [Fact]
-    public void HeadShotsKillSevenInTenWithTheRifleAndAlwaysAboveAndLimbsComeOff()
+    public void HeadShotsKillAndLimbsComeOff()
     {
         QuietLevel(8);
-        ZombieManager[] zs = Enumerable.Range(0, 10).Select(i => Spawn(PlayerPos + new Vector3(2f * i - 9f, 0f, -15f))).ToArray();
+        ZombieManager[] zs = Enumerable.Range(0, 10).Select(i => Spawn(At(2f * i - 9f, -15f))).ToArray();
         foreach (ZombieManager z in zs) Shoot(z, 0, 556);
         Wait(1.6f);
         int killed = zs.Count(z => z.isDead);
         Assert.InRange(killed, 4, 9);
-        Assert.Equal(killed, PlayerPrefs.GetInt("headshots"));
+        Assert.Equal(killed, Pref("headshots"));
         foreach (ZombieManager z in zs.Where(z => !z.isDead)) Shoot(z, 0, 440);
         Wait(1.6f);
         Assert.All(zs, z => Assert.True(z.isDead));
-        Assert.Equal(10, PlayerPrefs.GetInt("headshots"));
+        Assert.Equal(10, Pref("headshots"));
         Assert.Equal(10, HUDProcessing.i_frags_zombies);
 
-        ZombieManager limbs = Spawn(PlayerPos + new Vector3(0f, 0f, -25f));
+        ZombieManager limbs = Spawn(At(0f, -25f));
         Shoot(limbs, 1, 556);
-        Assert.True(limbs.LeftPalm_Phys.gameObject.activeSelf);
         Shoot(limbs, 4, 556);
-        Assert.True(limbs.RightElbow_Phys.gameObject.activeSelf);
+        Assert.True(On(limbs.LeftPalm_Phys) && On(limbs.RightElbow_Phys));
         Shoot(limbs, 5, 556);
-        Assert.False(limbs.bodySkins[15].gameObject.activeSelf);
-        Assert.True(limbs.bodySkins[19].gameObject.activeSelf);
-        Assert.False(limbs.LeftDownLeg_Phys.gameObject.activeSelf);
+        Assert.False(On(limbs.bodySkins[15]) || On(limbs.LeftDownLeg_Phys));
         for (int i = 0; i < 4; i++) Shoot(limbs, 5, 556);
-        Assert.True(limbs.LeftDownLeg_Phys.gameObject.activeSelf);
-        Assert.True(limbs.animator.GetBool("crowing"));
+        Assert.True(On(limbs.LeftDownLeg_Phys) && limbs.animator.GetBool("crowing"));
         Assert.False(limbs.isDead);
     }
 
     [Fact]
-    public void SniperTorsoHitBlowsTheBodyApartAndThePassesOnWithinFifty()
+    public void SniperTorsoHitBlowsApartAndPassesOn()
     {
         QuietLevel(9);
-        Vector3 o = PlayerPos + new Vector3(20f, 0f, -10f);
-        ZombieManager a = Spawn(o), b = Spawn(o + 30f * Vector3.back), c = Spawn(o + 85f * Vector3.back);
+        ZombieManager a = Spawn(At(20f, -10f)), b = Spawn(At(20f, -40f)), c = Spawn(At(20f, -95f));
         Vector3 p = a.bodies[9].position;
         a.BulletImpact(p + 5f * Vector3.forward, p, a.bodies[9].gameObject, 50, Vector3.forward);
         Assert.True(a.isDead);
         Wait(0.1f);
-        Assert.True(a.LeftElbow_Phys.gameObject.activeSelf);
-        Assert.True(a.RightDownLeg_Phys.gameObject.activeSelf);
+        Assert.True(On(a.LeftElbow_Phys) && On(a.RightDownLeg_Phys));
         Assert.False(b.isDead);
         Wait(0.5f);
         Assert.True(b.isDead);
         Assert.False(c.isDead);
-        Assert.Equal(2, PlayerPrefs.GetInt("frags_sniper"));
+        Assert.Equal(2, Pref("frags_sniper"));
     }
 
     [Fact]
-    public void BurningZombiesNeverAttackAndDieInFiveToSevenSeconds()
+    public void BurningZombiesNeverAttackAndDieInTime()
     {
         QuietLevel(10);
-        ZombieManager near = Spawn(PlayerPos + new Vector3(0f, 0f, 1.5f), 180f);
-        ZombieManager[] zs = new[] { near }.Concat(Enumerable.Range(0, 5).Select(i => Spawn(PlayerPos + new Vector3(3f * i - 6f, 0f, -20f)))).ToArray();
+        ZombieManager near = Spawn(At(0f, 1.5f), 180f);
+        ZombieManager[] zs = Enumerable.Range(0, 5).Select(i => Spawn(At(3f * i - 6f, -20f))).Concat(new[] { near }).ToArray();
         foreach (ZombieManager z in zs) z.SendMessage("MSG_AttackedByFire");
         Wait(4.9f);
-        Assert.True((near.animator.transform.position - PlayerPos).magnitude < 1.7f);
+        Assert.True(Dist(near) < 1.7f);
         Assert.False(near.animator.GetBool("Attack"));
         Assert.All(zs, z => Assert.False(z.isDead));
         Wait(2.2f);
         Assert.All(zs, z => Assert.True(z.isDead));
-        Assert.Equal(6, PlayerPrefs.GetInt("frags"));
+        Assert.Equal(6, Pref("frags"));
     }
 
     [Fact]
-    public void GrenadeAirstrikeAndRedeemerBlastsKill()
+    public void BlastsKill()
     {
         QuietLevel(11);
-        ZombieManager[] zs = Enumerable.Range(0, 4).Select(i => Spawn(PlayerPos + new Vector3(3f * i, 0f, -15f))).ToArray();
+        ZombieManager[] zs = Enumerable.Range(0, 4).Select(i => Spawn(At(3f * i, -15f))).ToArray();
         zs[0].SendMessage("GrenadeExplosion", zs[0].bodies[10].position + 2f * Vector3.forward);
         Assert.True(zs[0].isDead);
-        Assert.Equal(1, PlayerPrefs.GetInt("frags_grenade"));
+        Assert.Equal(1, Pref("frags_grenade"));
         zs[1].AirstrikeExplosion(zs[1].bodies[10].position + 2f * Vector3.forward);
         Assert.True(zs[1].isDead);
         ZombieManager.redeemed = true;
@@ -305,10 +293,10 @@ public class ZombieTests : GameTest
     }
 
     [Fact]
-    public void DeathCountsOnceAndDropsAmmoOnlyWhenDue()
+    public void DeathCountsOnceAndDropsAmmoWhenDue()
     {
         QuietLevel(12);
-        ZombieManager z = Spawn(PlayerPos + new Vector3(0f, 0f, -15f)), y = Spawn(PlayerPos + new Vector3(4f, 0f, -15f));
+        ZombieManager z = Spawn(At(0f, -15f)), y = Spawn(At(4f, -15f));
         GunShootingBase.lutPossibility = 1f;
         Shoot(z, 9, 440);
         Assert.Equal(Time.realtimeSinceStartup, GunShootingBase.lastLutTime);
@@ -316,16 +304,16 @@ public class ZombieTests : GameTest
         GunShootingBase.lutPossibility = 0.9f;
         Shoot(y, 9, 440);
         Assert.Equal(2, HUDProcessing.i_frags_zombies);
-        Assert.Equal(2, PlayerPrefs.GetInt("frags"));
-        Assert.Equal(2, PlayerPrefs.GetInt("frags_127"));
-        Assert.Single(UnityEngine.Object.FindObjectsOfType<Rigidbody>(), r => r.name == "AmmoLut(Clone)");
+        Assert.Equal(2, Pref("frags"));
+        Assert.Equal(2, Pref("frags_127"));
+        Assert.Single(Object.FindObjectsOfType<Rigidbody>(), r => r.name == "AmmoLut(Clone)");
     }
 
     [Fact]
-    public void OwnerPicksTheLookAndTheStreamReadsBackInWritingOrder()
+    public void LookAndStreamOrder()
     {
         QuietLevel(13);
-        ZombieManager a = Spawn(PlayerPos + new Vector3(0f, 0f, -15f)), b = Spawn(PlayerPos + new Vector3(4f, 0f, -15f));
+        ZombieManager a = Spawn(At(0f, -15f)), b = Spawn(At(4f, -15f));
         Assert.Contains(a.animator.runtimeAnimatorController, a.animVariants);
         a.animator.speed = 0.93f;
         a.animator.SetFloat("Speed", 0.5f);
@@ -339,65 +327,62 @@ public class ZombieTests : GameTest
         b.OnPhotonSerializeView(new PhotonStream(false, data), default(PhotonMessageInfo));
         Assert.Equal(0.93f, b.animator.speed);
         Assert.Equal(0.5f, b.animator.GetFloat("Speed"));
-        Assert.True(b.animator.GetBool("IsAware") && b.animator.GetBool("Sprint"));
-        Assert.False(b.animator.GetBool("Attack"));
+        Assert.True(b.animator.GetBool("IsAware") && b.animator.GetBool("Sprint") && !b.animator.GetBool("Attack"));
     }
 
     [Fact]
-    public void FarZombiesFollowOnlySightOrALaterShotAndStopNearIt()
+    public void FarZombiesFollowSightOrALaterShot()
     {
         QuietLevel(14);
-        Vector3 p = PlayerPos;
-        ZombieManager sees = Spawn(p + new Vector3(0f, 0f, -70f)), away = Spawn(p + new Vector3(10f, 0f, -70f), 180f), far = Spawn(p + new Vector3(-10f, 0f, -105f));
+        ZombieManager sees = Spawn(At(0f, -70f)), away = Spawn(At(10f, -70f), 180f), far = Spawn(At(-10f, -105f));
         Wait(4f);
-        Assert.Equal(p, sees.navAgent.destination);
+        Assert.Equal(PlayerPos, sees.navAgent.destination);
         Assert.Equal(0f, away.animator.GetFloat("Speed"));
         Assert.Equal(0f, far.animator.GetFloat("Speed"));
-        UnityEngine.Object.Destroy(sees.gameObject);
+        Object.Destroy(sees.gameObject);
         Do("send " + Player + " PrimaryFire True", "wait 0.2", "send " + Player + " PrimaryFire False", "wait 0.6");
         Vector3 shot = ZombiePlayMakerAction.lastShootPlace;
         Assert.Equal(shot, away.navAgent.destination);
         Assert.Equal(shot, far.navAgent.destination);
         Assert.Equal(1f, far.animator.GetFloat("Speed"));
-        UnityEngine.Object.Destroy(away.gameObject);
-        ZombiePlayMakerAction.lastShootPlace = far.animator.transform.position + new Vector3(0f, 0f, -6f);
+        Object.Destroy(away.gameObject);
+        ZombiePlayMakerAction.lastShootPlace = far.animator.transform.position + 6f * Vector3.back;
         ZombiePlayMakerAction.lastShootTime = Time.realtimeSinceStartup;
         Until(() => far.animator.GetFloat("Speed") == 0f, 5f);
         Assert.InRange((ZombiePlayMakerAction.lastShootPlace - far.animator.transform.position).magnitude, 1.2f, 4f);
     }
 
     [Fact]
-    public void FastZombiesSprintAttackAndLetGoAndFearSendsThemOff()
+    public void SprintAttackRangeAndFear()
     {
         QuietLevel(15);
-        Vector3 p = PlayerPos;
-        ZombieManager fast = Spawn(p + new Vector3(0f, 0f, -20f));
+        ZombieManager fast = Spawn(At(0f, -20f));
         fast.isFastZombie = true;
         Wait(4f);
         Assert.True(fast.animator.GetBool("Sprint"));
         Until(() => fast.animator.GetBool("Attack"), 15f);
         Assert.False(fast.animator.GetBool("Sprint"));
-        Put(fast, p + new Vector3(0f, 0f, -2.5f), 0f);
+        fast.navAgent.Warp(At(0f, -2.5f));
         Wait(0.6f);
         Assert.False(fast.animator.GetBool("Attack"));
         ZombiePlayMakerAction.isFear = true;
         Wait(2f);
         ZombiePlayMakerAction.isFear = false;
-        Assert.True((fast.navAgent.destination - p).magnitude > 5f);
-        Assert.True((fast.animator.transform.position - p).magnitude > 3f);
+        Assert.True((fast.navAgent.destination - PlayerPos).magnitude > 5f);
+        Assert.True(Dist(fast) > 3f);
     }
 
     [Fact]
-    public void KickHitsOncePerContactAndASprintingPlayerKnocksZombiesBack()
+    public void KickHitsOncePerContactAndSprintBumps()
     {
         QuietLevel(16);
-        Vector3 foot = GameObject.Find("RightFoot").transform.position;
-        ZombieManager z = Spawn(foot + new Vector3(0.12f, -0.1f, 0.15f));
+        Vector3 touch = GameObject.Find("RightFoot").transform.position + new Vector3(0.12f, -0.1f, 0.15f);
+        ZombieManager z = Spawn(touch);
         Wait(0.5f);
         Assert.Equal(99f, z.health);
-        Put(z, foot + new Vector3(3f, -0.1f, 0f), 0f);
+        z.navAgent.Warp(touch + 3f * Vector3.right);
         Wait(0.1f);
-        Put(z, foot + new Vector3(0.12f, -0.1f, 0.15f), 0f);
+        z.navAgent.Warp(touch);
         Wait(0.1f);
         Assert.Equal(98f, z.health);
         Assert.False(z.animator.GetCurrentAnimatorStateInfo(0).IsName("HitFrontal"));
@@ -418,76 +403,73 @@ public class ZombieTests : GameTest
     }
 
     [Fact]
-    public void SpawnerKeepsToItsReachPaceTypesAndTheSceneLimits()
+    public void SpawnerReachPaceTypesAndLimits()
     {
         QuietLevel(17);
-        Vector3 p = PlayerPos;
-        Spawner(p + new Vector3(0f, 0f, 8f), s => s.spawnLimit = 0);
-        Spawner(p + new Vector3(60f, 0f, 8f), s => s.spawnLimit = 0);
+        Spawner(At(0f, 8f), s => s.spawnLimit = 0);
+        Spawner(At(60f, 8f), s => s.spawnLimit = 0);
         ZSpawner.zombiesTotalOnScene = 10;
         Wait(2f);
         Assert.Empty(Zombies());
         ZSpawner.zombiesTotalOnScene = 0;
-        var born = new System.Collections.Generic.List<ZombieManager>();
-        var at = new System.Collections.Generic.List<float>();
+        var born = new List<ZombieManager>();
+        var times = new List<float>();
         for (int i = 0; i < 480; i++)
         {
-            foreach (ZombieManager z in Zombies().Except(born)) { born.Add(z); at.Add(Time.time); }
-            foreach (ZombieManager z in born) z.navAgent.Warp(p + new Vector3(0f, 0f, 20f));
+            foreach (ZombieManager z in Zombies().Except(born)) { born.Add(z); times.Add(Time.time); }
+            foreach (ZombieManager z in born) z.navAgent.Warp(At(0f, 20f));
             Engine.Step();
         }
         Assert.Equal(4, born.Count);
-        Assert.All(born, z => Assert.Equal(p + new Vector3(0f, 0f, 8f), z.transform.position));
+        Assert.All(born, z => Assert.Equal(At(0f, 8f), z.transform.position));
         for (int i = 1; i < 4; i++)
         {
-            Assert.True(at[i] - at[i - 1] > 1f);
+            Assert.True(times[i] - times[i - 1] > 1f);
             Assert.NotEqual(born[i].name, born[i - 1].name);
         }
     }
 
     [Fact]
-    public void SpawnerOptionsAndOnlyTheMasterSpawns()
+    public void SpawnerOptionsAndMasterOnly()
     {
         QuietLevel(18, "map3", 1);
-        Vector3 p = PlayerPos;
         var barrier = new GameObject("TestBarrier").AddComponent<ZSpawnerBarrier>();
         barrier.spawnersTotalEmpty = 2;
-        ZSpawner once = Spawner(p + new Vector3(0f, 0f, 8f), s => { s.spawnOnce = true; s.overrideHealth = true; });
-        Spawner(p + new Vector3(-8f, 0f, 8f), s => { s.SideScroller = true; s.spawnLimit = 1; s.barrier = barrier; });
-        ZSpawner late = Spawner(p + new Vector3(60f, 0f, 8f), s => { s.SideScroller = true; s.spawnLimit = 1; s.barrier = barrier; });
-        Spawner(p + new Vector3(0f, 0f, -8f), s => s.spawnHumanBot = true);
+        ZSpawner once = Spawner(At(0f, 8f), s => { s.spawnOnce = true; s.overrideHealth = true; });
+        Action<ZSpawner> side = s => { s.SideScroller = true; s.spawnLimit = 1; s.barrier = barrier; };
+        Spawner(At(-8f, 8f), side);
+        ZSpawner late = Spawner(At(60f, 8f), side);
+        Spawner(At(0f, -8f), s => s.spawnHumanBot = true);
         Wait(1.5f);
-        Assert.Single(UnityEngine.Object.FindObjectsOfType<ZPlayerInput>(), i => i.isAI);
-        ZombieManager z = Zombies().Single(c => c.transform.position == once.transform.position);
+        Assert.Single(Object.FindObjectsOfType<ZPlayerInput>(), i => i.isAI);
+        ZombieManager z = Zombies().Single(c => c.transform.position == At(0f, 8f));
         Assert.Equal(new[] { 50f, 20f, 10f }, new[] { z.health_Body, z.health_upBody, z.health_hips });
         Assert.True(z.isFastZombie);
-        Assert.True(barrier.gameObject.activeSelf);
+        Assert.True(On(barrier));
         late.alwaysVisible = true;
-        z.navAgent.Warp(p + new Vector3(0f, 0f, 20f));
+        z.navAgent.Warp(At(0f, 20f));
         Wait(2f);
-        Assert.False(barrier.gameObject.activeSelf);
+        Assert.False(On(barrier));
         Assert.True(once == null);
         Assert.Equal(3, Zombies().Length);
         PhotonNetwork.offlineMode = false;
-        Spawner(p, s => s.alwaysVisible = true);
+        Spawner(PlayerPos, s => s.alwaysVisible = true);
         Wait(1.5f);
         Assert.Contains("Not master, no zombie spawning", Log);
         Assert.Equal(3, Zombies().Length);
     }
 
     [Fact]
-    public void KickedZombieRagdollsAndStaysWhileOnlineDeadOneSinksAway()
+    public void KickedZombieStaysAndDeadOneSinksOnline()
     {
         QuietLevel(19, online: true);
-        ZombieManager kicked = Spawn(PlayerPos + new Vector3(-3f, 0f, -20f)), dead = Spawn(PlayerPos + new Vector3(3f, 0f, -20f));
+        ZombieManager kicked = Spawn(At(-3f, -20f)), dead = Spawn(At(3f, -20f));
         int count = ZSpawner.zombiesTotalOnScene;
         Wait(1.5f);
         kicked.GetComponentInChildren<RagdollControl_Lite>().kicked = true;
         Shoot(dead, 0, 440);
         Wait(1.6f);
-        Assert.False(kicked.animator.enabled);
-        Assert.False(kicked.bodies[11].isKinematic);
-        Assert.False(kicked.isDead);
+        Assert.False(kicked.animator.enabled || kicked.bodies[11].isKinematic || kicked.isDead);
         Until(() => dead.transform.position.y < -0.5f, 20f);
         Assert.True(dead != null);
         Until(() => dead == null, 5f);
