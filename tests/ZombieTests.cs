@@ -183,7 +183,7 @@ public class ZombieTests : GameTest
         for (int i = 0; i < 91; i++)
         {
             float dial = radar.radar.localEulerAngles.z;
-            System.Threading.Thread.Sleep(4);
+            System.Threading.Thread.Sleep(10);
             Engine.Step();
             Assert.Equal((dial + 356f) % 360f, radar.radar.localEulerAngles.z, 1);
             heights[(int)Math.Round(360f - dial) % 360] = radar.marker.localPosition.y;
