@@ -83,6 +83,10 @@ namespace Example
             agent.stoppingDistance = 1.2f;
             zm.animator = animator;
             zm.navAgent = agent;
+            // Set on fire, the zombie burns in a 6 s state; at its end animatorFireEnd stops the
+            // animator, which ends DeathByFireWait when no burst came first.
+            animator.AddTransition("FireAttack", "FireDeath", 6f);
+            animator.AddStateBehaviour("FireDeath", new animatorFireEnd());
             zm.animVariants = new AnimatorOverrideController[3];
             for (int i = 0; i < 3; i++) zm.animVariants[i] = new AnimatorOverrideController { name = name + "_anim" + i };
             ai.ragdoll_root = body;
