@@ -61,8 +61,11 @@ namespace Example
                 typeof(AudioSource), typeof(NoticeSounds));
             cam.tag = "MainCamera";
             cam.GetComponent<Camera>().farClipPlane = 300f;
-            // The cutscenes F5 plays (CameraSFXProcessor, on the player, drives it).
-            cam.GetComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController { name = "CameraCutscenes" };
+            // The cutscene F5 plays (CameraSFXProcessor, on the player, drives it): its end switches the animator off.
+            var cut = cam.GetComponent<Animator>();
+            cut.runtimeAnimatorController = new RuntimeAnimatorController { name = "CameraCutscenes" };
+            cut.AddTransition("playTrig", "Cutscene", 1f);
+            cut.AddStateBehaviour("Cutscene", new animatorFireEnd());
             cam.GetComponent<PostProcessingBehaviour>().profile = new PostProcessingProfile();
             // One entry per layer; zeros become the far plane. Zombie parts (Water) cull at 150.
             var clip = cam.GetComponent<CamClippingDistances>();
@@ -181,11 +184,6 @@ namespace Example
             GameObject fire = Make.Obj("FireLight", null, new Vector3(-6f, 1f, 8f), typeof(Light), typeof(LightPulsation));
             fire.GetComponent<Light>().range = 8f;
             fire.GetComponent<LightPulsation>().pulseGain = 0.1f;
-
-            // The flame's one-shot animation, playing from the start: its end switches the animator off.
-            var fireAnim = Make.Obj("FireAnim", null, new Vector3(-6f, 0.5f, 8f), typeof(Animator)).GetComponent<Animator>();
-            fireAnim.AddStateBehaviour("Burst", new animatorFireEnd());
-            fireAnim.Play("Burst");
 
             // Lit only on night maps (LevelManager.isNight).
             Make.Obj("NightLamp", null, new Vector3(6f, 3f, 8f), typeof(Light), typeof(LighterEnable));

@@ -309,12 +309,13 @@ public class LevelPlayerTests : GameTest
         Assert.False(cut.enabled);
         Do("key F5 down", F, "key F5 up");
         Assert.True(cut.enabled);
-        Assert.True(cut.GetBool("playTrig"));
+        Assert.True(cut.GetCurrentAnimatorStateInfo(0).IsName("Cutscene"));
         Assert.Equal(2f, cut.GetFloat("location"));
         CameraSFXProcessor.sfxTrig = true;
         Do("wait 0.5");
         Assert.True(CameraSFXProcessor.sfxTrig);
-        cut.enabled = false;
+        Do("wait 0.6");
+        Assert.False(cut.enabled);
         Do(F, F);
         Assert.False(CameraSFXProcessor.sfxTrig);
         Do("wait 8");

@@ -39,20 +39,28 @@ public class SmallBehaviourTests : GameTest
     }
 
     [Fact]
-    public void LoaderSpawnsEveryHalfSecondSplatGoesAfterTwoAndFireAnimationSwitchesOffAtItsEnd()
+    public void CameraCutsceneSwitchesItsAnimatorOffAtItsEnd()
     {
         LoadLevel();
-        Animator fireAnim = Find<Animator>("FireAnim");
+        Animator cut = Camera.main.GetComponent<Animator>();
+        Do("wait 1", "key F5 down", "wait 0.1", "key F5 up");
+        Assert.True(cut.enabled);
+        Do("wait 0.8");
+        Assert.True(cut.enabled);
+        Do("wait 0.15");
+        Assert.False(cut.enabled);
+    }
+
+    [Fact]
+    public void LoaderSpawnsEveryHalfSecondAndSplatGoesAfterTwo()
+    {
+        LoadLevel();
         Do("wait 0.45");
         Assert.True(Exists("Crate(Clone)"));
         Assert.False(Exists("Barrel(Clone)"));
         Do("wait 0.1");
         Assert.True(Exists("Barrel(Clone)"));
-        Do("wait 0.4");
-        Assert.True(fireAnim.enabled);
-        Do("wait 0.1");
-        Assert.False(fireAnim.enabled);
-        Do("wait 0.9");
+        Do("wait 1.4");
         Assert.True(Exists("BloodSplat"));
         Do("wait 0.1");
         Assert.False(Exists("BloodSplat"));
