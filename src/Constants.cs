@@ -218,12 +218,13 @@ public class Constants : MonoBehaviour {
 			raw_class = PlayerPrefs.GetString(name, string.Empty);
 		}
 
-		byte[] raw_buf = Convert.FromBase64String(raw_class);
-		Stream stream = new MemoryStream();
-		stream.Write(raw_buf, 0, raw_buf.Length);
-		stream.Seek(0, 0);
 		object loaded;
 		try{
+			// Text that is not Base64 at all is corrupt data too, so it is decoded inside the try.
+			byte[] raw_buf = Convert.FromBase64String(raw_class);
+			Stream stream = new MemoryStream();
+			stream.Write(raw_buf, 0, raw_buf.Length);
+			stream.Seek(0, 0);
 			loaded = (object)bf.Deserialize(stream);
 			// A payload not deriving from ParentClass fails this cast and also falls back.
 			var lver = ((ParentClass)loaded).ver();

@@ -38,6 +38,7 @@ public class ConstantsTests : GameTest
         var loaded = Constants.LoadWeaponsClassFromString(corrupt, new Constants.WeaponsClass());
         Assert.True(loaded.wConf[7].avail);
         Assert.Equal(Serialize(new Constants.WeaponsClass()), PlayerPrefs.GetString("weaponsClass"));
+        Assert.True(Constants.LoadWeaponsClassFromString("not Base64 at all!", new Constants.WeaponsClass()).wConf[7].avail);
     }
 
     [Fact]
