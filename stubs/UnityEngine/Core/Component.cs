@@ -24,7 +24,6 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>() { return gameObjectField.GetComponentsInChildren<T>(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return gameObjectField.GetComponentsInChildren<T>(includeInactive); }
         public T GetComponentInParent<T>() { return gameObjectField.GetComponentInParent<T>(); }
-        public T[] GetComponentsInParent<T>() { return gameObjectField.GetComponentsInParent<T>(); }
 
         public void SendMessage(string methodName) { gameObjectField.SendMessage(methodName); }
         public void SendMessage(string methodName, object value) { gameObjectField.SendMessage(methodName, value); }
@@ -75,27 +74,14 @@ namespace UnityEngine
         [NonSerialized] internal bool awoken, started;
         [NonSerialized] internal Dictionary<string, Action> messageCache;
 
-        public bool useGUILayout = true;
-
         public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
-        public Coroutine StartCoroutine(string methodName)
-        {
-            var m = GetType().GetMethod(methodName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
-            return StartCoroutine((IEnumerator)m.Invoke(this, null));
-        }
         public void StopCoroutine(Coroutine routine) { if (routine != null && routine.owner == this) routine.done = true; }
         // As in Unity, a fresh enumerator matches no running coroutine, so this stops nothing
         // unless the very same enumerator object is running.
         public void StopCoroutine(IEnumerator routine) { Engine.StopCoroutine(this, routine); }
-        public void StopAllCoroutines() { Engine.StopAllCoroutines(this); }
 
-        public void Invoke(string methodName, float time) { Engine.Invoke(this, methodName, time, -1f); }
-        public void InvokeRepeating(string methodName, float time, float repeatRate) { Engine.Invoke(this, methodName, time, repeatRate); }
-        public void CancelInvoke() { Engine.CancelInvoke(this, null); }
-        public void CancelInvoke(string methodName) { Engine.CancelInvoke(this, methodName); }
-        public bool IsInvoking(string methodName) { return Engine.IsInvoking(this, methodName); }
+        public void Invoke(string methodName, float time) { Engine.Invoke(this, methodName, time); }
 
-        public static void print(object message) { Debug.Log(message); }
     }
 
     public class YieldInstruction { }

@@ -24,9 +24,8 @@ namespace UnityEngine
         static int deferDepth;
         static float fixedAccumulator;
         internal static bool buildingPrefab;
-        internal static event Action SceneLoaded;
 
-        class Invocation { public MonoBehaviour target; public string method; public double at; public float repeat; }
+        class Invocation { public MonoBehaviour target; public string method; public double at; }
 
         // ---------------------------------------------------------------- host calls
 
@@ -40,7 +39,6 @@ namespace UnityEngine
             {
                 fixedAccumulator -= Time.fixedDeltaTime;
                 Time.inFixedStep = true;
-                Time.fixedTime += Time.fixedDeltaTime;
                 SendToAll("FixedUpdate");
                 foreach (Component c in engineComponents.ToArray()) if (Ticks(c)) c.EngineFixedStep();
                 Physics.EngineStep();
@@ -352,17 +350,13 @@ namespace UnityEngine
 
         // ---------------------------------------------------------------- Invoke
 
-        internal static void Invoke(MonoBehaviour mb, string method, float delay, float repeat)
+        internal static void Invoke(MonoBehaviour mb, string method, float delay)
         {
-            invocations.Add(new Invocation { target = mb, method = method, at = Time.timeExact + delay, repeat = repeat });
+            invocations.Add(new Invocation { target = mb, method = method, at = Time.timeExact + delay });
         }
         internal static void CancelInvoke(MonoBehaviour mb, string method)
         {
             invocations.RemoveAll(i => i.target == (object)mb && (method == null || i.method == method));
-        }
-        internal static bool IsInvoking(MonoBehaviour mb, string method)
-        {
-            return invocations.Any(i => i.target == (object)mb && i.method == method);
         }
         static void RunInvokes()
         {
@@ -370,7 +364,7 @@ namespace UnityEngine
             {
                 if (inv.target.destroyed) { invocations.Remove(inv); continue; }
                 if (Time.timeExact < inv.at - 1e-6) continue;
-                if (inv.repeat > 0f) inv.at += inv.repeat; else invocations.Remove(inv);
+                invocations.Remove(inv);
                 Call(inv.target, inv.method, null, false);
             }
         }
@@ -437,11 +431,9 @@ namespace UnityEngine
             foreach (GameObject go in objects.ToArray())
                 if (!go.destroyed && !go.isAsset && go.transform.parent == null && !go.keepOnLoad) DestroyNow(go);
             objects.RemoveAll(g => g.destroyed);
-            Time.timeSinceLevelLoadStart = Time.time;
             BeginDefer();
             try { build(); }
             finally { EndDefer(); }
-            if (SceneLoaded != null) SceneLoaded();
         }
     }
 }

@@ -73,7 +73,6 @@ namespace UnityEngine
         public bool CompareTag(string t) { return tag == t; }
 
         public static GameObject FindGameObjectWithTag(string t) { return FindGameObjectsWithTag(t).FirstOrDefault(); }
-        public static GameObject FindWithTag(string t) { return FindGameObjectWithTag(t); }
         public static GameObject[] FindGameObjectsWithTag(string t)
         {
             return Engine.SceneObjects().Where(g => g.tag == t && g.activeInHierarchy).ToArray();
@@ -130,7 +129,6 @@ namespace UnityEngine
             foreach (Component c in components) if (type.IsInstanceOfType(c)) return c;
             return null;
         }
-        public Component GetComponent(string type) { return components.FirstOrDefault(c => c.GetType().Name == type); }
         public T[] GetComponents<T>() { return components.OfType<T>().ToArray(); }
         public Component[] GetComponents(Type type) { return components.Where(type.IsInstanceOfType).ToArray(); }
 
@@ -161,14 +159,6 @@ namespace UnityEngine
                 if (c != null) return c;
             }
             return null;
-        }
-        public T[] GetComponentsInParent<T>() { return GetComponentsInParent<T>(false); }
-        public T[] GetComponentsInParent<T>(bool includeInactive)
-        {
-            var list = new List<T>();
-            for (Transform t = transformField; t != null; t = t.parent)
-                if (includeInactive || t.gameObject.activeInHierarchy) list.AddRange(t.gameObject.components.OfType<T>());
-            return list.ToArray();
         }
 
         internal IEnumerable<GameObject> SelfAndDescendants(bool includeInactive)

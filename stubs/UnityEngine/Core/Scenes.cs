@@ -9,7 +9,6 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; }
-        public float progress { get { return isDone ? 1f : 0f; } }
     }
 
     public static class Resources
@@ -54,7 +53,6 @@ namespace UnityEngine.SceneManagement
         public static void LoadScene(int sceneBuildIndex) { Queue(sceneBuildIndex); }
         public static void LoadScene(string sceneName) { Queue(IndexOf(sceneName)); }
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { Queue(sceneBuildIndex); return pendingOp = new AsyncOperation(); }
-        public static AsyncOperation LoadSceneAsync(string sceneName) { Queue(IndexOf(sceneName)); return pendingOp = new AsyncOperation(); }
 
         internal static bool IsLoading { get { return pending >= 0; } }
 

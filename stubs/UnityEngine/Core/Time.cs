@@ -8,19 +8,15 @@ namespace UnityEngine
         static float scale = 1f;
         static float frameDelta;
         internal static bool inFixedStep;
-        internal static float timeSinceLevelLoadStart;
 
         // The clocks run in double so that waits end on the same frame however long the game has run.
         internal static double timeExact, realtimeExact;
 
         public static float time { get { return (float)timeExact; } }
-        public static float unscaledTime { get { return realtimeSinceStartup; } }
         public static float realtimeSinceStartup { get { return (float)realtimeExact; } }
         public static float unscaledDeltaTime { get; private set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedTime { get; internal set; }
         public static int frameCount { get; private set; }
-        public static float timeSinceLevelLoad { get { return time - timeSinceLevelLoadStart; } }
         public static float deltaTime { get { return inFixedStep ? fixedDeltaTime : frameDelta; } }
         public static float timeScale
         {
