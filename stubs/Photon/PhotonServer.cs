@@ -14,7 +14,6 @@ public class RoomInfo
 
     public string Name { get { return name; } }
     public Hashtable CustomProperties { get { return props; } }
-    public int PlayerCount { get { return playerCount; } }
     public byte MaxPlayers { get { return maxPlayers; } }
     public bool IsOpen { get { return open; } }
     public bool IsVisible { get { return visible; } }

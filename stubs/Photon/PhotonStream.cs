@@ -16,19 +16,6 @@ public class PhotonStream
     }
 
     public bool isWriting { get { return write; } }
-    public bool isReading { get { return !write; } }
-
-    public void SendNext(object obj)
-    {
-        if (!write) { Debug.LogError("Error: you cannot write/send to a stream that you are reading from."); return; }
-        data.Add(obj);
-    }
-
-    public object ReceiveNext()
-    {
-        if (write) { Debug.LogError("Error: you cannot read this stream that you are writing!"); return null; }
-        return data[next++];
-    }
 
     public void Serialize<T>(ref T value)
     {

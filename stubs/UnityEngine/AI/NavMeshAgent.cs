@@ -21,11 +21,8 @@ namespace UnityEngine.AI
         [NonSerialized] Vector3 target, simulated, currentVelocity;
         [NonSerialized] bool pathSet;
 
-        public bool isOnNavMesh { get { return isActiveAndEnabled; } }
-        public bool hasPath { get { return pathSet; } }
         public Vector3 velocity { get { return currentVelocity; } set { currentVelocity = value; } }
         public Vector3 steeringTarget { get { return pathSet ? target : nextPosition; } }
-        public float remainingDistance { get { return pathSet ? Flat(target - nextPosition).magnitude : 0f; } }
         public Vector3 destination
         {
             get { return pathSet ? target : nextPosition; }

@@ -34,7 +34,6 @@ namespace UnityEngine
             len = length;
         }
 
-        public int fullPathHash { get { return fullPath; } }
         public int shortNameHash { get { return shortName; } }
         public float length { get { return len; } }
         public float normalizedTime { get { return time / len; } }
@@ -61,14 +60,12 @@ namespace UnityEngine
 
         [NonSerialized] readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
         [NonSerialized] readonly Dictionary<string, float> floats = new Dictionary<string, float>();
-        [NonSerialized] readonly Dictionary<string, int> ints = new Dictionary<string, int>();
         [NonSerialized] readonly Dictionary<int, float> weights = new Dictionary<int, float>();
         [NonSerialized] readonly Dictionary<int, LayerState> layers = new Dictionary<int, LayerState>();
         [NonSerialized] readonly Vector3[] ikPositions = new Vector3[4];
         [NonSerialized] readonly Quaternion[] ikRotations = { Quaternion.identity, Quaternion.identity, Quaternion.identity, Quaternion.identity };
         [NonSerialized] readonly float[] ikPositionWeights = new float[4];
         [NonSerialized] readonly float[] ikRotationWeights = new float[4];
-        [NonSerialized] internal Vector3 lookAtPosition;
 
         // Host: attaches a behaviour to the state of that name (on every layer).
         public void AddStateBehaviour(string state, StateMachineBehaviour b)
@@ -108,16 +105,9 @@ namespace UnityEngine
         // Damped form: the value is set at once.
         public void SetFloat(string name, float value, float dampTime, float deltaTime) { floats[name] = value; }
         public float GetFloat(string name) { float v; return floats.TryGetValue(name, out v) ? v : 0f; }
-        public void SetInteger(string name, int value) { ints[name] = value; }
-        public int GetInteger(string name) { int v; return ints.TryGetValue(name, out v) ? v : 0; }
 
         public int GetLayerIndex(string layerName) { return Array.IndexOf(layerNames, layerName); }
         public void SetLayerWeight(int layerIndex, float weight) { weights[layerIndex] = weight; }
-        public float GetLayerWeight(int layerIndex)
-        {
-            float w;
-            return weights.TryGetValue(layerIndex, out w) ? w : layerIndex == 0 ? 1f : 0f;
-        }
 
         public void Play(string stateName) { Enter(-1, stateName, 0f); }
         public void Play(string stateName, int layer) { Enter(layer, stateName, 0f); }
@@ -152,10 +142,8 @@ namespace UnityEngine
         public void SetIKPositionWeight(AvatarIKGoal goal, float value) { ikPositionWeights[(int)goal] = Mathf.Clamp01(value); }
         public void SetIKRotationWeight(AvatarIKGoal goal, float value) { ikRotationWeights[(int)goal] = Mathf.Clamp01(value); }
         public Vector3 GetIKPosition(AvatarIKGoal goal) { return ikPositions[(int)goal]; }
-        public Quaternion GetIKRotation(AvatarIKGoal goal) { return ikRotations[(int)goal]; }
         public float GetIKPositionWeight(AvatarIKGoal goal) { return ikPositionWeights[(int)goal]; }
         public float GetIKRotationWeight(AvatarIKGoal goal) { return ikRotationWeights[(int)goal]; }
-        public void SetLookAtPosition(Vector3 lookAtPosition) { this.lookAtPosition = lookAtPosition; }
 
         float Length(string state) { float l; return stateLengths.TryGetValue(state, out l) ? l : StateLength; }
 

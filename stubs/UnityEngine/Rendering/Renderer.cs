@@ -10,7 +10,6 @@ namespace UnityEngine
         public bool enabled = true;
         public Material sharedMaterial;
         public ShadowCastingMode shadowCastingMode = ShadowCastingMode.On;
-        public bool receiveShadows = true;
         [NonSerialized] bool ownsMaterial;
         [NonSerialized] bool visible;
 

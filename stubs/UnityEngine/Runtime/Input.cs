@@ -69,7 +69,6 @@ namespace UnityEngine
         public static void SetButton(string name, bool down) { Press(Find(buttons, name), down); }
         public static void SetKey(KeyCode key, bool down) { Press(Find(keys, key), down); }
         public static void SetAxis(string name, float value) { axes[name] = value; }
-        public static void SetMousePosition(Vector3 position) { mousePosition = position; }
         public static void SetTouches(params Touch[] touches)
         {
             touchList = (Touch[])(touches ?? new Touch[0]).Clone();

@@ -29,8 +29,6 @@ namespace UnityEngine
         public static string GetString(string key) { return GetString(key, ""); }
         public static string GetString(string key, string defaultValue) { return Get(key, defaultValue); }
         public static void SetString(string key, string value) { Set(key, value ?? ""); }
-        public static bool HasKey(string key) { Load(); return values.ContainsKey(key); }
-        public static void DeleteKey(string key) { Load(); values.Remove(key); }
         public static void DeleteAll() { Load(); values.Clear(); }
 
         // One line a key: type (i, f or s), key and value separated by tabs, with \ tab and newlines escaped.

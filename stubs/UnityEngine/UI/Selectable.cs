@@ -56,10 +56,8 @@ namespace UnityEngine.UI
 
     public class Slider : Selectable
     {
-        float minValueField, maxValueField = 1f, valueField;
+        float valueField;
 
-        public float minValue { get { return minValueField; } set { minValueField = value; this.value = valueField; } }
-        public float maxValue { get { return maxValueField; } set { maxValueField = value; this.value = valueField; } }
-        public float value { get { return valueField; } set { valueField = Mathf.Clamp(value, minValueField, maxValueField); } }
+        public float value { get { return valueField; } set { valueField = Mathf.Clamp01(value); } }
     }
 }

@@ -58,7 +58,6 @@ namespace UnityEngine.UI
         public bool allowSwitchOff;
 
         public IEnumerable<Toggle> ActiveToggles() { return toggles.Where(t => t.isOn).ToArray(); }
-        public bool AnyTogglesOn() { return toggles.Any(t => t.isOn); }
 
         internal void Register(Toggle t) { if (!toggles.Contains(t)) toggles.Add(t); }
         internal void Unregister(Toggle t) { toggles.Remove(t); }
