@@ -128,8 +128,7 @@ namespace UnityEngine
             if (overrideCache.TryGetValue(t, out r)) return r;
             const BindingFlags f = BindingFlags.Instance | BindingFlags.NonPublic;
             r = t.GetMethod("EngineFrame", f).DeclaringType != typeof(Component)
-                || t.GetMethod("EngineFixedStep", f).DeclaringType != typeof(Component)
-                || t.GetMethod("EngineActivation", f).DeclaringType != typeof(Component);
+                || t.GetMethod("EngineFixedStep", f).DeclaringType != typeof(Component);
             return overrideCache[t] = r;
         }
 
