@@ -160,10 +160,12 @@ public class MainMenu : MonoBehaviour
 			PlayerPrefs.SetInt("totalFunds", PlayerPrefs.GetInt("totalFunds",0) + locationR);
 
 			var str = PlayerPrefs.GetString( "result_" + PlayerPrefs.GetString("locationName","null"),string.Empty);
-			// locationNum must be below the number of ';' fields stored for this location, or the
-			// index throws. Example: "5;0;12" with locationNum 1 and result 30 becomes "5;30;12".
-			var temp = str.Split(';');
-			temp[PlayerPrefs.GetInt("locationNum",0)] = locationR.ToString();
+			// The result replaces field locationNum; a missing record or field counts as "0".
+			// Example: "5;0;12" with locationNum 1 and result 30 becomes "5;30;12"; none becomes "0;30".
+			var temp = (str.Length > 0 ? str : "0").Split(';');
+			int num = PlayerPrefs.GetInt("locationNum",0);
+			if (temp.Length < num + 1) { int had = temp.Length; Array.Resize(ref temp, num + 1); for (int i = had; i <= num; i++) temp[i] = "0"; }
+			temp[num] = locationR.ToString();
 			for (int i=0;i<temp.Length;i++) resStr = resStr + temp[i] + ';';
 			resStr = resStr.TrimEnd(';');
 			PlayerPrefs.SetString( "result_" + PlayerPrefs.GetString("locationName","null"),resStr);

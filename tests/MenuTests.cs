@@ -46,6 +46,18 @@ public class MenuTests : GameTest
     }
 
     [Fact]
+    public void TutorialSectorOneOnTheFirstStartGetsAResultRecord()
+    {
+        StartMenu();
+        Do("send MainMenu OpenLevelsContainer False", "wait 0.1", "click map1_sector1", "wait 3",
+            "send PlayerSpawn ExitToMainMenu 6", "wait 1");
+        Assert.Equal("0;6", PlayerPrefs.GetString("result_map_tutor"));
+        Assert.Equal("6", Menu.totalFrags.text);
+        Assert.Equal(0, PlayerPrefs.GetInt("currentLocationResult"));
+        Assert.DoesNotContain("Exception", Log);
+    }
+
+    [Fact]
     public void NegativeResultAddsNothingAndSavedGodModeIsRestored()
     {
         PlayerPrefs.SetInt("currentLocationResult", -1);
