@@ -8,6 +8,7 @@ using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using UnityEngine.UI.Extensions;
 
 namespace Example
 {
@@ -38,12 +39,13 @@ namespace Example
         public static void Start()
         {
             Setup();
+            Application.quitRequested = false;
             SceneManager.LoadScene(0);
             Engine.Step();
             Engine.Step();
         }
 
-        /// Runs one typed command; false for quit.
+        /// Runs one typed command; false for quit, typed or requested by the game (a wait ends with that frame).
         public static bool Execute(string line)
         {
             string[] p = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
@@ -53,13 +55,17 @@ namespace Example
                 case "quit":
                     return false;
                 case "wait":
-                    Engine.Run(Float(p[1]));
+                    int frames = Mathf.RoundToInt(Float(p[1]) / Engine.FrameTime);
+                    for (int i = 0; i < frames && !Application.quitRequested; i++) Engine.Step();
                     break;
                 case "send":
                     Send(p[1], p[2], p.Length > 3 ? string.Join(" ", p.Skip(3)) : null);
                     break;
                 case "click":
-                    Click(p[1]);
+                    Click(p[1], p.Length > 2 ? p[2] : null);
+                    break;
+                case "room":
+                    AddRoom(p[1], p[2], int.Parse(p[3]), p.Length > 4 ? int.Parse(p[4]) : 1, p.Length > 5 ? int.Parse(p[5]) : 4);
                     break;
                 case "key":
                     KeyCode key;
@@ -77,7 +83,7 @@ namespace Example
                     Console.WriteLine("Unknown command: " + line);
                     break;
             }
-            return true;
+            return !Application.quitRequested;
         }
 
         static float Float(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
@@ -106,11 +112,20 @@ namespace Example
             Console.WriteLine("No method " + method + " on " + objectName);
         }
 
-        public static void Click(string buttonName)
+        /// Clicks a Button, or with a link name the link of a TextPic.
+        public static void Click(string objectName, string link)
         {
-            GameObject go = Named(buttonName);
+            GameObject go = Named(objectName);
+            if (go != null && link != null) { TextPic t = go.GetComponent<TextPic>(); if (t != null) t.ClickHref(link); return; }
             Button b = go == null ? null : go.GetComponent<Button>();
             if (b != null) b.Click();
+        }
+
+        /// Another device's room on the server, with the custom properties LevelStart.CreateRoom sets.
+        static void AddRoom(string name, string map, int sector, int players, int maxPlayers)
+        {
+            PhotonServer.AddRoom(name, players, maxPlayers, new ExitGames.Client.Photon.Hashtable {
+                { "rate", 10 }, { "mapName", map }, { "sectorID", sector }, { "playerName", "Player's room" } });
         }
 
         static void SetTouch(int id, TouchPhase phase, float x, float y)

@@ -37,6 +37,7 @@ namespace Example
             menu.joinList = Hidden("JoinList", canvas);
 
             menu.SettingsWindow = Hidden("SettingsWindow", canvas);
+            menu.SettingsWindow.gameObject.AddComponent<Accordion>();
             menu.restartButton = Example.Build.Button("RestartButton", menu.SettingsWindow).transform;
             menu.resolGroup = Example.Build.Ui("ResolutionGroup", menu.SettingsWindow).AddComponent<ToggleGroup>();
             float[] gains = { 1f, 0.75f, 0.5f };
@@ -129,6 +130,7 @@ namespace Example
             Example.Build.Text("BlinkText", canvas, "Tap to start").gameObject.AddComponent<BlinkText>();
             Example.Build.Obj("FPSCounter", null, typeof(fpsCounter));
             GameObject links = Example.Build.Ui("Links", canvas, typeof(TextPic));
+            links.GetComponent<TextPic>().text = "<a href=weapons>Weapons</a>  <a href=levels>Levels</a>";
             links.AddComponent<testHref>();
         }
 

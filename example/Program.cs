@@ -1,4 +1,5 @@
-// The start: loads the main menu and runs the game, one typed command a line from stdin.
+// The start: loads the main menu and runs the game, one typed command a line from stdin, until a
+// quit is typed or the game asks to quit.
 using System;
 
 namespace Example

@@ -178,12 +178,11 @@ public class MenuTests : GameTest
         Assert.True(Menu.weapons[3].Selector.enabled);
         Do("send MainMenu OnHoverExit 3");
         Assert.False(Menu.weapons[3].Selector.enabled);
-        Application.quitRequested = false;
         Do("send MainMenu LeaveGame");
         Assert.True(Menu.leaveADS.gameObject.activeSelf);
         Assert.False(Application.quitRequested);
         PlayerPrefs.SetInt("adsPassed", 1);
-        Do("send MainMenu LeaveGame");
+        Assert.False(Host.Execute("send MainMenu LeaveGame"));
         Assert.True(Application.quitRequested);
     }
 
@@ -263,10 +262,11 @@ public class MenuTests : GameTest
     public void LinkClickIsLoggedAndAccordionBringsItsComponents()
     {
         StartMenu();
-        Find<TextPic>("Links").ClickHref("weapons");
+        Do("click Links weapons", "click Links nowhere");
         Assert.Contains("Click on the weapons", Log);
-        var go = new GameObject("Accordion");
-        go.AddComponent<UnityEngine.UI.Extensions.Accordion>();
+        Assert.DoesNotContain("Click on the nowhere", Log);
+        Do("send MainMenu OpenSettings True");
+        GameObject go = Find<Accordion>("SettingsWindow").gameObject;
         Assert.NotNull(go.GetComponent<VerticalLayoutGroup>());
         Assert.NotNull(go.GetComponent<ContentSizeFitter>());
         Assert.NotNull(go.GetComponent<ToggleGroup>());

@@ -118,7 +118,9 @@ public class SectorRoomStoreTests : GameTest
     [Fact]
     public void JoinRandomJoinsAnOpenRoomOnMapSurvive()
     {
-        OpenRoomList("roomA");
+        StartMenu();
+        Do("room full map1 2 4 4", "room roomA map2 0", "send MainMenu OpenLevelsContainer True", "click JoinButton", "wait 0.1");
+        Assert.Single(Rows);
         Do("click JoinRandomButton");
         Assert.Equal("map_survive", PlayerPrefs.GetString("locationName"));
         Assert.Equal(0, PlayerPrefs.GetInt("locationNum"));

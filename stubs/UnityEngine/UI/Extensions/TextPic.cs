@@ -1,5 +1,5 @@
 // Stand-in for UI Extensions' TextPic: a Text whose links raise onHrefClick with the link's name.
-// The host clicks a link with ClickHref(name).
+// The host clicks a link of its text with ClickHref(name).
 using System;
 using UnityEngine.Events;
 
@@ -12,10 +12,10 @@ namespace UnityEngine.UI.Extensions
         HrefClickEvent onHrefClickField = new HrefClickEvent();
         public HrefClickEvent onHrefClick { get { return onHrefClickField; } set { onHrefClickField = value; } }
 
-        /// Host call: a tap on the link of that name; an inactive or disabled text gets no taps.
+        /// Host call: a tap on the text's link <a href=name>; an inactive or disabled text gets no taps.
         public void ClickHref(string name)
         {
-            if (isActiveAndEnabled) onHrefClick.Invoke(name);
+            if (isActiveAndEnabled && text.Contains("<a href=" + name + ">")) onHrefClick.Invoke(name);
         }
     }
 }
