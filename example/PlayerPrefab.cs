@@ -49,6 +49,8 @@ namespace Example
             Transform body = model.transform;
             var anim = model.GetComponent<Animator>();
             anim.layerNames = new[] { "Base Layer", "UpperBody", "Shoot", "Reload" };
+            // The walk blend tree's root motion: right by Horizontal, forward by Vertical, at 1.5 m/s.
+            anim.rootVelocity = a => new Vector3(a.GetFloat("Horizontal"), 0f, a.GetFloat("Vertical")) * 1.5f;
             var cc = model.GetComponent<CharacterController>();
             cc.center = new Vector3(0f, 0.9f, 0f);
             cc.radius = 0.4f;
@@ -103,6 +105,9 @@ namespace Example
             foot.layer = LayerMask.NameToLayer("Ignore Raycast");
             foot.GetComponent<SphereCollider>().isTrigger = true;
             foot.GetComponent<SphereCollider>().radius = 0.12f;
+            // The 0.8 s kick: the foot reaches 1.1 m forward at knee height, into a zombie in front, and back.
+            anim.AddTransition("IsMelee", "Melee", 0.8f);
+            anim.AddSwing("IsMelee", foot.transform, new Vector3(0f, 0.3f, 1.1f), 0.8f);
 
             pm.animatorObj = body;
             pm.fpsCam = Make.Obj("FpsCam", body, new Vector3(0f, 1.7f, 0.15f)).transform;

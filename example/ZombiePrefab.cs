@@ -123,7 +123,9 @@ namespace Example
                 Box(b[palm], new Vector3(0.08f, 0.04f, 0.16f), new Vector3(0f, 0f, 0.08f));
 
                 // The hand's hit trigger: ZAttackTrigger hurts a Player-layer collider while "Attack" is set.
-                GameObject attack = Example.Build.Obj(s + "HandAttack", b[palm], new Vector3(0f, 0f, 0.1f), typeof(SphereCollider), typeof(ZAttackTrigger));
+                // At rest it is held back by the body; the attack swings it 1 m forward and back each second.
+                GameObject attack = Example.Build.Obj(s + "HandAttack", b[palm], new Vector3(0f, 0f, -0.25f), typeof(SphereCollider), typeof(ZAttackTrigger));
+                animator.AddSwing("Attack", attack.transform, new Vector3(0f, 0f, 1f), 1f);
                 attack.layer = LayerMask.NameToLayer("Ignore Raycast");
                 attack.GetComponent<SphereCollider>().isTrigger = true;
                 attack.GetComponent<SphereCollider>().radius = 0.25f;

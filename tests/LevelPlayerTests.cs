@@ -139,7 +139,7 @@ public class LevelPlayerTests : GameTest
         Do("click FireButton", F);
         Assert.Equal(ammo - 1, gun.currentAmmo);
         Do("click MeleeButton", F);
-        Assert.True(Anim.GetBool("IsMelee"));
+        Assert.True(Anim.GetCurrentAnimatorStateInfo(0).IsName("Melee"));
         Do("wait 0.2", "click GrenadeButton", F);
         Assert.Equal(2, Pm.grenadeCount);
     }
@@ -192,6 +192,10 @@ public class LevelPlayerTests : GameTest
         Assert.Equal(-1f, Anim.GetFloat("Vertical"));
         Assert.Equal(1f, Anim.GetFloat("InputMagnitude"));
         Assert.Equal(135f, Anim.GetFloat("InputAngle"), 1);
+        Vector3 from = Pm.animatorObj.position;
+        Do("wait 1");
+        Assert.InRange(Pm.animatorObj.position.x - from.x, 1.4f, 1.6f);
+        Assert.Equal(from.y, Pm.animatorObj.position.y);
         Do("touch 1 ended 400 150", F);
         Assert.Equal(0f, Anim.GetFloat("InputMagnitude"));
         Pm.animatorObj.position = new Vector3(5f, 0f, 0f);

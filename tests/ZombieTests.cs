@@ -106,8 +106,12 @@ public class ZombieTests : GameTest
         stray.transform.position = At(0f, 0.5f) + 1.6f * Vector3.up;
         stray.GetComponent<BoxCollider>().size = new Vector3(1f, 0.5f, 0.1f);
         Wait(4.5f);
-        Assert.Equal(50f, GameObject.Find(Player).GetComponentInChildren<HUDProcessing>().f_health);
+        HUDProcessing hud = GameObject.Find(Player).GetComponentInChildren<HUDProcessing>();
+        Assert.Equal(50f, hud.f_health);
         Assert.DoesNotContain("Exception", Log);
+        // The zombie stays and its swings land again once the 2.1 s relax window is over.
+        Wait(3f);
+        Assert.Equal(0f, hud.f_health);
     }
 
     [Fact]
@@ -377,14 +381,18 @@ public class ZombieTests : GameTest
     {
         QuietLevel(16);
         Vector3 touch = GameObject.Find("RightFoot").transform.position + new Vector3(0.12f, -0.1f, 0.15f);
-        ZombieManager z = Spawn(touch);
+        ZombieManager z = Spawn(At(0f, 1.2f), 180f);
         Wait(0.5f);
+        Do("click MeleeButton");
+        Wait(0.8f);
         Assert.Equal(99f, z.health);
+        z.navAgent.Warp(touch);
+        Wait(0.1f);
         z.navAgent.Warp(touch + 3f * Vector3.right);
         Wait(0.1f);
         z.navAgent.Warp(touch);
         Wait(0.1f);
-        Assert.Equal(98f, z.health);
+        Assert.Equal(97f, z.health);
         Assert.False(z.animator.GetCurrentAnimatorStateInfo(0).IsName("HitFrontal"));
         GameObject.Find(Player).GetComponent<ZPlayerInput>().updateButton("Sprint", true);
         Wait(0.1f);

@@ -3,6 +3,8 @@
 // with a notional 1 s length (or the host's), layer weights, IK targets, state behaviours and
 // OnAnimatorIK. The host names layers through layerNames, attaches behaviours with
 // AddStateBehaviour and lets a trigger lead into a state of its own length with AddTransition.
+// What the clips would move, the host gives as data: the root motion's velocity (rootVelocity) and
+// bones that swing out and back (AddSwing).
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -50,7 +52,21 @@ namespace UnityEngine
 
         class LayerState { public string state = ""; public float time; }
 
+        [Serializable]
+        class Swing
+        {
+            public string parameter;
+            public Transform bone;
+            public Vector3 rest, reach;
+            public float period;
+            [NonSerialized] public float time;
+        }
+
         public float speed = 1f;
+        public bool applyRootMotion = true;
+        // Host: the clips' root motion, a velocity in the body's axes for the current parameters.
+        public Func<Animator, Vector3> rootVelocity;
+        List<Swing> swings = new List<Swing>();
         public RuntimeAnimatorController runtimeAnimatorController;
         // Host: the controller's layer names, in order (GetLayerIndex looks them up).
         public string[] layerNames = { "Base Layer" };
@@ -79,6 +95,14 @@ namespace UnityEngine
         {
             transitions[trigger] = state;
             stateLengths[state] = length;
+        }
+
+        // Host: a bone the clips move from where it is out by reach (in its parent's axes) and back:
+        // once while the state a trigger leads into (AddTransition) plays, or every period seconds
+        // while a bool is set.
+        public void AddSwing(string parameter, Transform bone, Vector3 reach, float period)
+        {
+            swings.Add(new Swing { parameter = parameter, bone = bone, rest = bone.localPosition, reach = reach, period = period });
         }
 
         public static int StringToHash(string name)
@@ -185,6 +209,28 @@ namespace UnityEngine
                 if (l.Value.state != "") Notify(layer, (b, info) => b.OnStateUpdate(this, info, layer));
             }
             if (!enabled || destroyed) return;
+            if (applyRootMotion && rootVelocity != null)
+            {
+                // Through the CharacterController when one is on and enabled, as Unity moves it.
+                Vector3 step = transform.rotation * rootVelocity(this) * (Time.deltaTime * speed);
+                CharacterController cc = GetComponent<CharacterController>();
+                if (cc != null && cc.enabled) cc.Move(step);
+                else transform.position += step;
+            }
+            foreach (Swing s in swings)
+            {
+                if (s.bone == null) continue;
+                string state;
+                float phase;
+                if (transitions.TryGetValue(s.parameter, out state))
+                    phase = Layer(0).state == state ? Mathf.Min(Layer(0).time / Length(state), 1f) : 0f;
+                else
+                {
+                    s.time = GetBool(s.parameter) ? s.time + Time.deltaTime * speed : 0f;
+                    phase = s.time / s.period % 1f;
+                }
+                s.bone.localPosition = s.rest + s.reach * Mathf.Sin(Mathf.PI * phase);
+            }
             foreach (Component c in gameObject.components.ToArray())
             {
                 var mb = c as MonoBehaviour;

@@ -1,5 +1,5 @@
 // Stand-in for Unity's colliders (Collider, BoxCollider, SphereCollider, CapsuleCollider,
-// CharacterController) as world-space spheres and axis-aligned boxes, and the Collision message.
+// CharacterController and its Move) as world-space spheres and axis-aligned boxes, and the Collision message.
 using System;
 
 namespace UnityEngine
@@ -121,8 +121,21 @@ namespace UnityEngine
         public Vector3 center;
         public float radius = 0.5f;
         public float height = 2f;
+        public float stepOffset = 0.3f;
         internal override Vector3 LocalCenter { get { return center; } }
         internal override Shape WorldShape() { return CapsuleShape(center, radius, height); }
+
+        // Moves by motion, unless the body, lifted by its step offset (so the ground and low steps do
+        // not count), would then overlap a solid collider of another hierarchy. Triggers meet it at the
+        // next physics step.
+        public void Move(Vector3 motion)
+        {
+            Vector3 from = transform.position;
+            transform.position = from + motion;
+            Shape s = WorldShape();
+            s.c.y += stepOffset;
+            if (Physics.Blocked(s, transform.root)) transform.position = from;
+        }
     }
 
     public class Collision

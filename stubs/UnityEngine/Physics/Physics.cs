@@ -125,6 +125,13 @@ namespace UnityEngine
             return OverlapSphere(position, radius, layerMask, queryTriggerInteraction).Length > 0;
         }
 
+        // True when the shape overlaps a solid collider outside the given hierarchy.
+        internal static bool Blocked(Shape s, Transform root)
+        {
+            Vector3 n; float depth;
+            return colliders.Any(c => c.Live && !c.isTrigger && !ReferenceEquals(c.transform.root, root) && Overlap(s, c.WorldShape(), out n, out depth));
+        }
+
         static bool First(List<RaycastHit> hits, out RaycastHit hitInfo)
         {
             hitInfo = hits.Count > 0 ? hits[0] : default(RaycastHit);
