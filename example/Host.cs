@@ -55,8 +55,7 @@ namespace Example
                 case "quit":
                     return false;
                 case "wait":
-                    int frames = Mathf.RoundToInt(Float(p[1]) / Engine.FrameTime);
-                    for (int i = 0; i < frames && !Application.quitRequested; i++) Engine.Step();
+                    Engine.Run(Float(p[1]));
                     break;
                 case "send":
                     Send(p[1], p[2], p.Length > 3 ? string.Join(" ", p.Skip(3)) : null);

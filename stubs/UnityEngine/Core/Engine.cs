@@ -57,11 +57,12 @@ namespace UnityEngine
             SceneManager.LoadPending();
         }
 
-        /// Runs frames for the given simulated (unscaled) seconds.
+        /// Runs frames for the given simulated (unscaled) seconds, or until the frame in which the
+        /// game asks to quit, as a player stops there.
         public static void Run(float seconds)
         {
             int frames = Mathf.RoundToInt(seconds / FrameTime);
-            for (int i = 0; i < frames; i++) Step();
+            for (int i = 0; i < frames && !Application.quitRequested; i++) Step();
         }
 
         /// Builds a prefab: objects created inside stay out of the scene until cloned.

@@ -129,7 +129,7 @@ namespace UnityEngine
         internal static bool Blocked(Shape s, Transform root)
         {
             Vector3 n; float depth;
-            return colliders.Any(c => c.Live && !c.isTrigger && !ReferenceEquals(c.transform.root, root) && Overlap(s, c.WorldShape(), out n, out depth));
+            return Candidates(AllLayers, QueryTriggerInteraction.Ignore).Any(c => !ReferenceEquals(c.transform.root, root) && Overlap(s, c.WorldShape(), out n, out depth));
         }
 
         static bool First(List<RaycastHit> hits, out RaycastHit hitInfo)
