@@ -27,7 +27,6 @@ namespace Example
         {
             int playerLayer = LayerMask.NameToLayer("Player");
             int shootable = LayerMask.GetMask("Default", "Water", "Player", "Enemy");
-            root.tag = "Player";
             root.layer = playerLayer;
             root.AddComponent<PhotonView>();
             var input = root.AddComponent<ZPlayerInput>();

@@ -84,32 +84,41 @@ public class ZombieTests : GameTest
     public void ZombieWakesChasesThePlayerAndAttacksInReach()
     {
         QuietLevel(1);
-        ZombieManager z = Spawn(At(0f, 10f), 180f);
+        // The player walks 3 m left of the spawn point first: the zombie, nearer that point, chases his body.
+        Do("touch 1 began 300 250", "wait 0.02", "touch 1 moved 200 250", "wait 2", "touch 1 ended 200 250", "wait 0.02");
+        Transform body = GameObject.Find("PlayerModel").transform;
+        Assert.True((body.position - PlayerPos).magnitude > 2.5f);
+        ZombieManager z = Spawn(At(1f, 3f), 180f);
         Wait(0.9f);
         Assert.False(z.navAgent.enabled);
         Wait(0.2f);
         Assert.True(z.navAgent.enabled);
         Wait(3f);
-        Assert.Equal(PlayerPos, z.navAgent.destination);
+        Assert.True((z.navAgent.destination - body.position).magnitude < 0.5f);
         Assert.Equal(1f, z.animator.GetFloat("Speed"));
         Until(() => z.animator.GetBool("Attack"), 10f);
-        Assert.InRange(Dist(z), 1f, 1.7f);
+        Assert.InRange((z.animator.transform.position - body.position).magnitude, 1f, 1.7f);
     }
 
     [Fact]
     public void AttackingZombieHurtsThePlayer()
     {
         QuietLevel(2);
-        Spawn(At(0f, 1.6f), 180f);
+        Spawn(At(0f, 0.9f), 180f);
         var stray = new GameObject("Stray", typeof(BoxCollider));
         stray.layer = LayerMask.NameToLayer("Player");
         stray.transform.position = At(0f, 0.5f) + 1.6f * Vector3.up;
         stray.GetComponent<BoxCollider>().size = new Vector3(1f, 0.5f, 0.1f);
-        Wait(4.5f);
         HUDProcessing hud = GameObject.Find(Player).GetComponentInChildren<HUDProcessing>();
+        Until(() => hud.f_health < 100f, 4.5f);
         Assert.Equal(50f, hud.f_health);
         Assert.DoesNotContain("Exception", Log);
-        // The zombie stays and its swings land again once the 2.1 s relax window is over.
+        // The zombie's reach overlaps the body, yet a push away from it moves the body.
+        Transform body = GameObject.Find("PlayerModel").transform;
+        Vector3 from = body.position;
+        Do("touch 1 began 300 250", "wait 0.02", "touch 1 moved 300 150", "wait 1", "touch 1 ended 300 150");
+        Assert.True(from.z - body.position.z > 1f);
+        // The zombie follows and its swings land again once the 2.1 s relax window is over.
         Wait(3f);
         Assert.Equal(0f, hud.f_health);
     }

@@ -126,15 +126,18 @@ namespace UnityEngine
         internal override Shape WorldShape() { return CapsuleShape(center, radius, height); }
 
         // Moves by motion, unless the body, lifted by its step offset (so the ground and low steps do
-        // not count), would then overlap a solid collider of another hierarchy. Triggers meet it at the
-        // next physics step.
+        // not count), would then overlap a solid collider of another hierarchy that it did not
+        // overlap before, or overlap one more deeply: a step out of an overlap, or along it, goes.
+        // Triggers meet it at the next physics step.
         public void Move(Vector3 motion)
         {
             Vector3 from = transform.position;
+            Shape start = WorldShape();
+            start.c.y += stepOffset;
             transform.position = from + motion;
             Shape s = WorldShape();
             s.c.y += stepOffset;
-            if (Physics.Blocked(s, transform.root)) transform.position = from;
+            if (Physics.Blocked(start, s, transform.root)) transform.position = from;
         }
     }
 

@@ -125,11 +125,13 @@ namespace UnityEngine
             return OverlapSphere(position, radius, layerMask, queryTriggerInteraction).Length > 0;
         }
 
-        // True when the shape overlaps a solid collider outside the given hierarchy.
-        internal static bool Blocked(Shape s, Transform root)
+        // True when the shape, moved from its start, overlaps a solid collider outside the given
+        // hierarchy that the start did not overlap, or overlaps it more deeply than the start did.
+        internal static bool Blocked(Shape start, Shape s, Transform root)
         {
-            Vector3 n; float depth;
-            return Candidates(AllLayers, QueryTriggerInteraction.Ignore).Any(c => !ReferenceEquals(c.transform.root, root) && Overlap(s, c.WorldShape(), out n, out depth));
+            Vector3 n; float depth, before;
+            return Candidates(AllLayers, QueryTriggerInteraction.Ignore).Any(c => !ReferenceEquals(c.transform.root, root) && Overlap(s, c.WorldShape(), out n, out depth)
+                && (!Overlap(start, c.WorldShape(), out n, out before) || depth > before + 1e-5f));
         }
 
         static bool First(List<RaycastHit> hits, out RaycastHit hitInfo)
