@@ -111,13 +111,24 @@ namespace Example
             Console.WriteLine("No method " + method + " on " + objectName);
         }
 
-        /// Clicks a Button, or with a link name the link of a TextPic.
-        public static void Click(string objectName, string link)
+        /// Clicks a Button or taps a Toggle; with a number, the Nth active object of that name in the
+        /// order they were made, which is the order a list shows its rows; with a link name, the link of a TextPic.
+        public static void Click(string objectName, string arg)
         {
             GameObject go = Named(objectName);
-            if (go != null && link != null) { TextPic t = go.GetComponent<TextPic>(); if (t != null) t.ClickHref(link); return; }
-            Button b = go == null ? null : go.GetComponent<Button>();
+            if (go == null) return;
+            if (arg != null)
+            {
+                TextPic t = go.GetComponent<TextPic>();
+                int n;
+                if (t != null || !int.TryParse(arg, out n)) { if (t != null) t.ClickHref(arg); return; }
+                go = UnityEngine.Object.FindObjectsOfType<GameObject>().Where(g => g.name == objectName).ElementAtOrDefault(n - 1);
+                if (go == null) return;
+            }
+            Button b = go.GetComponent<Button>();
             if (b != null) b.Click();
+            Toggle toggle = go.GetComponent<Toggle>();
+            if (toggle != null) toggle.Click();
         }
 
         /// Another device's room on the server, with the custom properties LevelStart.CreateRoom sets.

@@ -128,11 +128,14 @@ public class MenuTests : GameTest
         Assert.True(Menu.rtShadows.isOn);
         Assert.False(Menu.showFPS.isOn);
         Assert.False(Menu.restartButton.gameObject.activeSelf);
-        Menu.resolSettings[0].isOn = true;
+        Do("click Resolution0");
         Assert.Equal(1f, PlayerPrefs.GetFloat("resolGain"));
         Assert.True(Menu.restartButton.gameObject.activeSelf);
-        Menu.showFPS.isOn = true;
-        Menu.rtShadows.isOn = false;
+        // A tap on the group's only toggle that is on leaves it on.
+        Do("click Resolution0");
+        Assert.True(Menu.resolSettings[0].isOn);
+        Assert.False(Menu.resolSettings[2].isOn);
+        Do("click ShowFPSToggle", "click RTShadowsToggle");
         Assert.Equal(1, PlayerPrefs.GetInt("showFPS"));
         Assert.Equal(0, PlayerPrefs.GetInt("RTShadows"));
     }

@@ -106,7 +106,7 @@ public class SectorRoomStoreTests : GameTest
         Assert.Equal(2, Rows.Length);
         Assert.Equal("1.    map3-1            P1's room", Rows[0].GetComponentInChildren<Text>().text);
 
-        Rows[1].Click();
+        Do("click RoomRow(Clone) 2");
         Assert.Equal("map3", PlayerPrefs.GetString("locationName"));
         Assert.Equal(2, PlayerPrefs.GetInt("locationNum"));
         Do("wait 2");

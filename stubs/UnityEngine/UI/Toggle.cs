@@ -43,6 +43,12 @@ namespace UnityEngine.UI
             }
         }
 
+        /// Host call: a tap on the toggle flips it (its group keeps one of its toggles on).
+        public void Click()
+        {
+            if (interactable && isActiveAndEnabled) isOn = !isOn;
+        }
+
         internal override void EngineActivation(bool active)
         {
             if (groupField == null) return;
