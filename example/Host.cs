@@ -121,7 +121,8 @@ namespace Example
             {
                 TextPic t = go.GetComponent<TextPic>();
                 int n;
-                if (t != null || !int.TryParse(arg, out n)) { if (t != null) t.ClickHref(arg); return; }
+                if (t != null) { t.ClickHref(arg); return; }
+                if (!int.TryParse(arg, out n)) return;
                 go = UnityEngine.Object.FindObjectsOfType<GameObject>().Where(g => g.name == objectName).ElementAtOrDefault(n - 1);
                 if (go == null) return;
             }

@@ -132,12 +132,16 @@ namespace UnityEngine
         public void Move(Vector3 motion)
         {
             Vector3 from = transform.position;
-            Shape start = WorldShape();
-            start.c.y += stepOffset;
+            Shape start = Lifted();
             transform.position = from + motion;
+            if (Physics.Blocked(start, Lifted(), transform.root)) transform.position = from;
+        }
+
+        Shape Lifted()
+        {
             Shape s = WorldShape();
             s.c.y += stepOffset;
-            if (Physics.Blocked(start, s, transform.root)) transform.position = from;
+            return s;
         }
     }
 

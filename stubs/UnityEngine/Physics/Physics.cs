@@ -130,8 +130,8 @@ namespace UnityEngine
         internal static bool Blocked(Shape start, Shape s, Transform root)
         {
             Vector3 n; float depth, before;
-            return Candidates(AllLayers, QueryTriggerInteraction.Ignore).Any(c => !ReferenceEquals(c.transform.root, root) && Overlap(s, c.WorldShape(), out n, out depth)
-                && (!Overlap(start, c.WorldShape(), out n, out before) || depth > before + 1e-5f));
+            return Candidates(AllLayers, QueryTriggerInteraction.Ignore).Where(c => !ReferenceEquals(c.transform.root, root)).Select(c => c.WorldShape())
+                .Any(w => Overlap(s, w, out n, out depth) && (!Overlap(start, w, out n, out before) || depth > before + 1e-5f));
         }
 
         static bool First(List<RaycastHit> hits, out RaycastHit hitInfo)
