@@ -270,13 +270,14 @@ public class AIProcessor : MonoBehaviour
 
 	private bool GetClosestTarget()
 	{
-        // Returns false on an empty list. currentTarget then keeps its previous value.
+        // Returns false when no live target is listed. currentTarget then keeps its previous value.
+        // A target that died by another hand stays listed and is passed over.
         bool tgtFound = false;
         distanceToTargetSqr = float.MaxValue;
 
         foreach (Transform tgt in targets)
         {
-	        if ((tgt.position - animatorObj.position).sqrMagnitude < distanceToTargetSqr)
+	        if ((tgt.position - animatorObj.position).sqrMagnitude < distanceToTargetSqr && !tgt.root.GetComponent<AttackHandler>().isDead)
 	        {
 		        currentTarget = tgt;
 				tgtFound = true;

@@ -188,7 +188,7 @@ public class AttackHandler : MonoBehaviour {
 	void refreshArmorHealth() {
 		hp    = Mathf.Clamp(hp,    0.0f, 100.0f);
 		armor = Mathf.Clamp(armor, 0.0f, 100.0f);
-		if (!zInput.isAI) {
+		if (zInput.isLocal && !zInput.isAI) {
 			// Bleeding grows as health drops: at 40 health each hit adds 0.8 and the floor becomes
 			// 0.18.
 			BleedBehavior.BloodAmount += 0.5f + 0.5f * (100 - hp)/100;
@@ -213,7 +213,7 @@ public class AttackHandler : MonoBehaviour {
 			// Buffered, so players joining later also see this player as dead.
 			pView.RPC ("RPC_SetPlayerDead", PhotonTargets.OthersBuffered, null);
 			GetComponent<WeaponManager> ().InstantiateActiveWeapon ();
-			FindObjectOfType<AdmobReq> ().GetComponent<AdmobReq> ().ShowInterstitial ();
+			if (zInput.isLocal && !zInput.isAI) FindObjectOfType<AdmobReq> ().GetComponent<AdmobReq> ().ShowInterstitial ();
 		}
 		healthBar.value = 0.01f * hp;
 		armorBar.value = 0.01f * armor;
@@ -371,12 +371,15 @@ public class AttackHandler : MonoBehaviour {
 		if (!zInput.isAI) {
 			Debug.Log ("Entering dead zone");
 			inDeadzone = true;
-			StartCoroutine (CountdownToDeath ());
+			// A count still running from an earlier entry is stopped, so only one counts down.
+			if (countdown != null) StopCoroutine (countdown);
+			countdown = StartCoroutine (CountdownToDeath ());
 		}
 	}
 
 	int seconds = 10;
 	bool inDeadzone = false;
+	Coroutine countdown;
 	IEnumerator CountdownToDeath() {
 		seconds = 10;
 		// Leaving the zone clears inDeadzone and stops the count; reaching zero kills regardless

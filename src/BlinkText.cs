@@ -13,8 +13,8 @@ public class BlinkText : MonoBehaviour {
 		StartCoroutine(blinkObject());
 	}
 	private void OnDisable() {
-		// The handle passed here belongs to a new iterator, not the running one.
-		StopCoroutine(blinkObject());
+		// Stops the running loop, so an enable after a disable runs only one.
+		StopAllCoroutines();
 	}
 
 	/// <summary>

@@ -54,9 +54,8 @@ public class CameraSFXProcessor : MonoBehaviour
     void LateUpdate()
     {
         //cutscene
-        if (Input.GetKeyDown(KeyCode.F5))
+        if (Input.GetKeyDown(KeyCode.F5) && camAnimator != null)
         {
-            // Assumes the main camera has an Animator; without one this throws on F5.
             camAnimator.SetFloat("location", location);
             camAnimator.enabled = true;
             camAnimator.SetTrigger("playTrig");

@@ -80,6 +80,7 @@ public class FirethrowerShooting : MonoBehaviour {
 
 	void Update () {
 		if (GunShootingBase.forbidShoot) {
+			fireSfx.enabled = false;
 			return;
 		}
 		raycasterBullets.LookAt (aimTarget);
@@ -155,10 +156,11 @@ public class FirethrowerShooting : MonoBehaviour {
 
 		if (cartridges > 0) 
 		{
-			cartridges--;
 			animatorObj.SetBool ("IsReload",true);
 			yield return new WaitForSeconds (2f);
 			animatorObj.SetBool ("IsReload",false);
+			// Taken once the wait is over, so a switch that cuts the reload off costs no cartridge.
+			cartridges--;
 			currentAmmo = ammoInCartidge;
 			if ((zInput.isLocal) && (!zInput.isAI)) 
 			{

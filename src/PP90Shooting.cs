@@ -43,7 +43,7 @@ public class PP90Shooting : GunShootingBase
     {
         try
         {
-            StopCoroutine(ShootingLoop());
+            StopAllCoroutines();
         }
         catch (Exception e) { }
         try
@@ -61,10 +61,11 @@ public class PP90Shooting : GunShootingBase
     {
 		while (true)
 		{
-			// While firing is forbidden the loop only waits a physics step, so it never tries to
-			// reload or fire.
+			// While firing is forbidden the loop puts the poof out and only waits a physics step,
+			// so it never tries to reload or fire.
 			if (forbidShoot)
 			{
+				poofEm.enabled = false;
 				yield return new WaitForFixedUpdate();
 				continue;
 			}
@@ -167,7 +168,6 @@ public class PP90Shooting : GunShootingBase
         {
             PlayReload();
 
-            cartridges -= 1;
 
 
 
@@ -175,6 +175,8 @@ public class PP90Shooting : GunShootingBase
 
             yield return new WaitForSeconds(reloadTime);
             animatorObj.SetBool("IsReload", false);
+            // Taken once the wait is over, so a switch that cuts the reload off costs no cartridge.
+            cartridges -= 1;
 
             currentAmmo = ammoInCartidge;
             // Only the local human player has a HUD to update and gets firing turned back on.

@@ -28,9 +28,9 @@ public class PistoleShooting : GunShootingBase {
 	void OnDisable()
 	{
 		try {
-			// Calling StopCoroutine with a new enumerator does not stop the one already running;
-			// isBusy is still cleared on the next line.
-			StopCoroutine(Shooting());
+			// Stops the running shot or reload, so clearing isBusy on the next line lets no second
+			// one overlap it.
+			StopAllCoroutines();
 		}
 		catch (System.Exception) {}
 		isBusy = false;

@@ -1191,9 +1191,11 @@ public class PlayerMovement : MonoBehaviour
 			if(buttonDown){
 				anim.ResetTrigger("SprintEnd");
 				anim.CrossFadeInFixedTime("SprintLoop", 0.3f);
+				syncData.sprintDown = false;
 			}
 			if(buttonUp){
 				anim.SetTrigger("SprintEnd");
+				syncData.sprintUp = false;
 			}
 		}
 	}

@@ -137,8 +137,8 @@ public class RagdollControl_Lite : MonoBehaviour {
 				tout--;
 				if(rgs[i]!=null && rgs[i].IsSleeping()){
 					rgs[i].transform.GetComponent<Rigidbody>().isKinematic = true;
-					isSleeping &= rgs[i].IsSleeping();//if the next rigidbody awake, then we are awake.
 				}
+				isSleeping &= rgs[i]==null || rgs[i].IsSleeping();//if the next rigidbody awake, then we are awake.
 			}
         }
 		

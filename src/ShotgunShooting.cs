@@ -34,7 +34,7 @@ public class ShotgunShooting : GunShootingBase
     {
         try
         {
-            StopCoroutine(Shooting());
+            StopAllCoroutines();
         }
         catch (Exception e) { }
         

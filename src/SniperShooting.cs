@@ -32,7 +32,7 @@ public class SniperShooting : GunShootingBase
     {
         try
         {
-            StopCoroutine(Shooting());
+            StopAllCoroutines();
         }
         catch (Exception e) { }
         

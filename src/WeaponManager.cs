@@ -199,6 +199,14 @@ public class WeaponManager : MonoBehaviour
 
             SetWeaponIKTransform(weapons[newID]);
 
+            try
+            {
+                transform.GetComponent<PlayerMovement>().weaponType = transform.GetComponentInChildren<GunShootingBase>().weaponType;
+            }
+            catch (Exception e)
+            {
+                transform.GetComponent<PlayerMovement>().weaponType = 666;
+            }
 
 
         }

@@ -344,7 +344,7 @@ public class ZPlayerInput : MonoBehaviour {
 					tm.C.tStamp = Time.realtimeSinceStartup;
 				}
 			}
-            if (t.phase == TouchPhase.Ended)
+            if (t.phase == TouchPhase.Ended || t.phase == TouchPhase.Canceled)
             {
 
 

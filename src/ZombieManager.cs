@@ -380,6 +380,7 @@ public class ZombieManager : MonoBehaviour {
 				}
 			} else if (explVer > 30) {
 				if ((Time.realtimeSinceStartup - tstart) > tExplosion) {
+					lastWeaponType = 666;
 					BloodSpurt (bodies [0].gameObject, bodies [0].position, Vector3.up, Vector3.down, Vector3.zero, true, true);
 					AudioSource.PlayClipAtPoint (fleshImpact [4], bodies [0].position);
 					AudioSource.PlayClipAtPoint (fleshImpact [5], bodies [0].position);

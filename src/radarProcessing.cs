@@ -31,6 +31,17 @@ public class radarProcessing : MonoBehaviour {
         isRunning = false;
     }
 
+    // Start runs the thread and the turn the first time; each later enable runs them again once
+    // the stopped thread has ended.
+    void OnEnable()
+    {
+        if (apThread == null) return;
+        apThread.Join();
+        isRunning = true;
+        apThread = new System.Threading.Thread(radarThreadRun);
+        StartCoroutine(TurnAround());
+    }
+
     Vector3 fwd = Vector3.zero; 
     Vector3 dir = Vector3.zero;
     Vector3 playerPos = Vector2.zero;
@@ -38,19 +49,19 @@ public class radarProcessing : MonoBehaviour {
 
     public static void addZombie( int hash,Vector3 pos )
     {
-        posesDict.Add( hash,pos );
+        lock( posesDict ) posesDict.Add( hash,pos );
     }
 
 
     public static void removeZombie( int hash )
     {
-        posesDict.Remove( hash );
+        lock( posesDict ) posesDict.Remove( hash );
     }
 
 
     public static void UpdateZombiePos( int hash,Vector3 pos )
     {
-        posesDict[hash] = pos;
+        lock( posesDict ) posesDict[hash] = pos;
     }
 
 
@@ -67,7 +78,7 @@ public class radarProcessing : MonoBehaviour {
             System.Threading.Thread.Sleep( 1 );
             try
             {
-                foreach( KeyValuePair<int, Vector3> pair in posesDict )
+                lock( posesDict ) foreach( KeyValuePair<int, Vector3> pair in posesDict )
                 {
                     dir = pair.Value - playerPos;
                     dir.y = 0;

@@ -130,7 +130,9 @@ public class HealthPerksBotTests : GameTest
         Assert.False(hud.deadzoneAlarm.gameObject.activeSelf);
         Do("wait 9");
         Assert.False(Me.isDead);
-        Send("EnterDeadzone", "wait 10.2");
+        Send("EnterDeadzone", "wait 0.5", "LeftDeadzone", "EnterDeadzone", "wait 9.6");
+        Assert.False(Me.isDead);
+        Do("wait 0.6");
         Assert.True(Me.isDead);
         Assert.Equal("0", hud.deadzoneText.text);
         Assert.Contains("YOU ARE DEAD!", Log);
@@ -161,7 +163,6 @@ public class HealthPerksBotTests : GameTest
         Assert.Equal(1, HUDProcessing.i_frags_players);
         Assert.Equal(1, PlayerSpawn.playersLive);
         Assert.Contains("Was killed", Log);
-        Assert.Single(Regex.Matches(Log, "interstitial requested"));
 
         Calm("map3", 2);
         bot = Bot.GetComponent<AttackHandler>();
@@ -170,7 +171,7 @@ public class HealthPerksBotTests : GameTest
         Assert.True(bot.ac.GetBool("IsDead"));
         Assert.Equal(1, PlayerSpawn.playersLive);
         Assert.Single(Object.FindObjectsOfType<LutWeapon>(), l => l.transform.root.name.StartsWith("Lut_"));
-        Assert.Single(Regex.Matches(Log, "interstitial requested"));
+        Assert.DoesNotContain("interstitial requested", Log);
     }
 
     [Fact]
@@ -336,7 +337,16 @@ public class HealthPerksBotTests : GameTest
         Assert.Contains("Was killed", Log);
         Body.position = new Vector3(0f, 0f, 20f);
         Do("wait 1");
+        Body.position = new Vector3(0f, 0f, -5f);
+        Do("wait 1");
+        Assert.Equal(-1f, bot.GetAxis("Vertical"));
+        Hud.exitDelay = 10f;
         Shoot(Me, 1000);
+        Do("wait 6.5");
+        Assert.Equal(1f, bot.GetAxis("Vertical"));
+        Assert.False(bot.GetButton("Fire1"));
+        Body.position = new Vector3(0f, 0f, 20f);
+        Do("wait 1");
         Body.position = new Vector3(0f, 0f, -5f);
         Do("wait 1");
         Assert.Equal(1f, bot.GetAxis("Vertical"));

@@ -31,6 +31,13 @@ public class WeaponTests : GameTest
 
     void Switch() { Do("click WeaponButton", "wait 1.5"); }
 
+    // Fire1 held for a moment from the keys.
+    void Fire()
+    {
+        Player.GetComponent<ZPlayerInput>().isTouch = false;
+        Do("key Fire1 down", "wait 0.1", "key Fire1 up");
+    }
+
     // A point on the line the gun shoots along, dist from its muzzle.
     Vector3 Ahead(float dist)
     {
@@ -110,6 +117,7 @@ public class WeaponTests : GameTest
         Object.Instantiate(WM.weaponPrefabs[8], Player.transform.position, Quaternion.identity);
         Do("wait 1.1");
         Assert.Equal(new[] { "desert" }, Active());
+        Assert.Equal(440, PM.weaponType);
         var wp = (Constants.WeaponsClass)typeof(WeaponManager).GetField("wp", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(WM);
         Assert.False(wp.wConf[7].en || wp.wConf[7].avail);
         Assert.True(wp.wConf[8].en && wp.wConf[8].avail);
@@ -205,14 +213,17 @@ public class WeaponTests : GameTest
         Do("wait 0.5");
         Assert.InRange(40 - gun.currentAmmo, 5, 8);
         gun.currentAmmo = 0;
-        Do("wait 0.1");
-        Assert.Equal(2, gun.cartridges);
-        Do("wait 1.8");
+        Do("wait 1.9");
         Assert.Equal("2", Text("CartridgesText"));
         Assert.True(gun.currentAmmo > 30);
         Do("send " + P + " RPC_Reloading 0", "wait 0.1");
-        Assert.Equal(1, gun.cartridges);
         Assert.Contains("MSG_Reloading", Log);
+        Switch();
+        Switch();
+        Fire();
+        Do("wait 2");
+        Assert.Equal(1, gun.cartridges);
+        Assert.True(gun.currentAmmo > 30);
     }
 
     [Fact]
@@ -243,6 +254,13 @@ public class WeaponTests : GameTest
         Assert.InRange(flamer.currentAmmo, 39f, 39.8f);
         Assert.Equal((int)flamer.currentAmmo + "/40", Text("AmmoText"));
         Assert.True(zombie.flame.gameObject.activeSelf);
+        Player.GetComponent<ZPlayerInput>().isTouch = false;
+        Do("key Fire1 down", "wait 0.1");
+        GunShootingBase.forbidShoot = true;
+        Do("wait 0.1");
+        float fuel = flamer.currentAmmo;
+        Do("wait 0.5");
+        Assert.Equal(fuel, flamer.currentAmmo);
     }
 
     [Fact]
@@ -255,9 +273,11 @@ public class WeaponTests : GameTest
         InSight(3f);
         flamer.currentAmmo = 0.01f;
         Do("wait 0.2");
-        Assert.Equal(1, flamer.cartridges);
         Assert.Equal(0f, flamer.currentAmmo);
-        Do("wait 2");
+        Switch();
+        Switch();
+        Fire();
+        Do("wait 2.1");
         Assert.Equal("1", Text("CartridgesText"));
         Assert.True(flamer.currentAmmo > 39f);
         flamer.cartridges = 0;

@@ -185,6 +185,8 @@ public class ZombieTests : GameTest
         Assert.Equal((turn + 8f) % 360f, screen.transform.localEulerAngles.z, 1);
         Shoot(z, 0, 440);
         Wait(2f);
+        radar.gameObject.SetActive(false);
+        radar.gameObject.SetActive(true);
         Assert.All(Sweep(radar).Where(y => !float.IsNaN(y)), y => Assert.Equal(85f, y));
     }
 

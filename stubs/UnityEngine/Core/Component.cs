@@ -79,6 +79,7 @@ namespace UnityEngine
         // As in Unity, a fresh enumerator matches no running coroutine, so this stops nothing
         // unless the very same enumerator object is running.
         public void StopCoroutine(IEnumerator routine) { Engine.StopCoroutine(this, routine); }
+        public void StopAllCoroutines() { Engine.StopAllCoroutines(this); }
 
         public void Invoke(string methodName, float time) { Engine.Invoke(this, methodName, time); }
 
